@@ -130,6 +130,7 @@ public class GameHost
                         h.hitType + (h.hitType == PlayerManager.hitTypes.enemy || h.hitType == PlayerManager.hitTypes.bonus ? "#" + h.hitID : "")
                         + (h.kill ? "!" : "") + $"({F(h.hitPoint.x)},{F(h.hitPoint.z)})")));
         var chunks = VoxelManager.Inst.chunks;
+        output.WriteLine($"level: tiles {EnvManager.Inst.tiles.Length} chunks {chunks.Count} meshed {chunks.Count(c => c.mesh.vertices.Length > 0)}");
         for (int c = 0; c < chunks.Count; c++)
         {
             int gone = 0;

@@ -14,12 +14,10 @@ public static class Scene
     public const int TileSize = 14, Tiles = 4;
     public const float FirstTileZ = -140f, BoardEdge = 56f;
 
-    static Transform root;
 
     public static void Build(string dataDir)
     {
         EngineLoop.BeginScene();
-        root = null;
         GameObject flow = Obj("GameFlowManager");
         GameObject ui = Obj("UIManager");
         GameObject buttons = Obj("UIButtonManager");
@@ -568,6 +566,7 @@ public static class Scene
             d.floorMColl[i] = floor.AddComponent<MeshCollider>();
             d.floorMColl[i].sharedMesh = quad;
             d.baseTex[i] = new Texture2D(32, 40) { name = "floor" + i };
+            Fill(d.baseTex[i], new Color(0.3f, 0.3f, 0.3f, 1f));
             GameObject left = Obj("leftSide", tile, default(Vector3), EnvLayer);
             GameObject right = Obj("rightWall", tile, default(Vector3), EnvLayer);
             Box(right, new Vector3(BoardEdge + 1, 10, TileSize * 5), new Vector3(2, 20, TileSize * 10));
@@ -576,10 +575,15 @@ public static class Scene
         d.baseTexCol = new Color(0.3f, 0.3f, 0.3f, 1f);
         d.splatLayer = Mask(FloorLayer);
         d.splatTex = new Texture2D(8, 8) { name = "splat" };
-        for (int y = 0; y < 8; y++)
-            for (int x = 0; x < 8; x++) d.splatTex.SetPixel(x, y, Color.white);
+        Fill(d.splatTex, Color.white);
         d.shadeChange = 0.1f;
         d.alphaFactor = 0.8f;
+    }
+
+    static void Fill(Texture2D t, Color c)
+    {
+        for (int y = 0; y < t.height; y++)
+            for (int x = 0; x < t.width; x++) t.SetPixel(x, y, c);
     }
 
     static void BuildVoxels(VoxelManager v)
