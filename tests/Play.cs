@@ -34,3 +34,43 @@ public class Play
         return condition();
     }
 }
+
+public static class PlayExtensions
+{
+    public static GameFlowManager Flow => GameFlowManager.Inst;
+
+    public static Play Booted(this Play game)
+    {
+        game.Until(() => Flow.gameState == GameFlowManager.gameStates.menuIdle && !UIManager.Inst.transitionON);
+        return game;
+    }
+
+    public static Play Aiming(this Play game)
+    {
+        game.Until(() => Flow.gameState == GameFlowManager.gameStates.playing && Flow.playingState == GameFlowManager.playingStates.aiming);
+        return game;
+    }
+
+    public static Play Started(this Play game)
+    {
+        game.Booted().Run("click playButtonPressed");
+        return game.Aiming();
+    }
+
+    /// <summary>The touch command for a board point, with the camera at rest (README mapping).</summary>
+    public static string Touch(float x, float z) =>
+        FormattableString.Invariant($"touch {280 + 5 * x} {550 + 5 * (z - PlayerManager.Inst.playerForward.position.z - 80)}");
+
+    public static Play Shoot(this Play game, float x, float z)
+    {
+        game.Run(Touch(x, z), "frames 2", "release", "frames 1");
+        return game;
+    }
+
+    /// <summary>Runs until the shot and the turn after it are over.</summary>
+    public static Play TurnOver(this Play game)
+    {
+        game.Until(() => Flow.playingState != GameFlowManager.playingStates.shooting);
+        return game.Aiming();
+    }
+}
