@@ -842,9 +842,6 @@ public class EnemyManager : MonoBehaviour {
 						int layerValue = 1 << activeEnemies[thisEnemy].missileTarget.layer;
 						if ((enemyLayer.value & layerValue) > 0 && friendlyFire) {
 						} else if (activeEnemies[thisEnemy].missileTarget == playerXform.gameObject && enemiesKill) {
-							// busy stays true after the player is killed, so play does not move on
-							// to aiming.
-							activeEnemies[thisEnemy].busy = true;
 							PlayerManager.Inst.playerDead = true;
 						}
 						activeEnemies[thisEnemy].missileTarget = null;
@@ -960,9 +957,10 @@ public class EnemyManager : MonoBehaviour {
 									busyEnemy = true;
 								}
 							}
-							// Aiming starts only after no enemy is busy, so missiles finish first.
+							// Aiming starts only after no enemy is busy, so missiles finish first; a
+							// player killed by a missile goes to the death sequence in moving instead.
 							if (!busyEnemy) {
-								GameFlowManager.Inst.playingState = GameFlowManager.playingStates.aiming;
+								GameFlowManager.Inst.playingState = PlayerManager.Inst.playerDead ? GameFlowManager.playingStates.moving : GameFlowManager.playingStates.aiming;
 							}
 						}
 				} else if (instActive) {
