@@ -48,6 +48,7 @@ public static class PlayExtensions
     public static Play Aiming(this Play game)
     {
         game.Until(() => Flow.gameState == GameFlowManager.gameStates.playing && Flow.playingState == GameFlowManager.playingStates.aiming);
+        game.Run("frames 1");
         return game;
     }
 

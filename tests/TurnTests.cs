@@ -130,4 +130,27 @@ public class TurnTests
         Assert.Contains("state playing enemyAction", game.Lines);
         Assert.True(PlayerManager.Inst.playerDead);
     }
+
+    [Fact]
+    public void SkillShotsAddTheirWeaponsEffect()
+    {
+        var game = new Play().Booted();
+        PlayerManager.Inst.overrideWeapon = true;
+        PlayerManager.Inst.weapon = PlayerManager.weaponTypes.scigun;
+        game.Run("click playButtonPressed");
+        game.Aiming();
+        Flow.currentScore = 5;
+        game.Shoot(56, 10).TurnOver();
+        Assert.True(PlayerManager.Inst.skillShot);
+        var enemies = EnemyManager.Inst.activeEnemies;
+        var target = Place(enemies[0], 3, 4);
+        var neighbour = Place(enemies[1], 2, 4);
+        game.Shoot(-7, 40);
+        Assert.True(game.Until(() => neighbour.dead, 300));
+        Assert.True(target.dead);
+
+        PlayerManager.Inst.weapon = PlayerManager.weaponTypes.dual;
+        game.TurnOver().Run(Touch(0, 100), "frames 2");
+        Assert.Equal(2, PlayerManager.Inst.numShots);
+    }
 }
