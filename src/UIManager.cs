@@ -1756,6 +1756,11 @@ public class UIManager : MonoBehaviour
         }
         else if (instActive == true)
         {
+            if ((GameFlowManager.Inst.gameState == GameFlowManager.gameStates.playing) || (GameFlowManager.Inst.gameState == GameFlowManager.gameStates.paused))
+            {
+                updatePauseButton();
+            }
+
             if (GameFlowManager.Inst.gameState == GameFlowManager.gameStates.launching)
             {
                 launched = true;
@@ -1800,15 +1805,15 @@ public class UIManager : MonoBehaviour
 
                 if (GameFlowManager.Inst.playingState == GameFlowManager.playingStates.ending)
                 {
-                    // gameOverImg is never enabled here, so this block runs on every frame of the
-                    // ending state unless the game was quit.
                     if ((gameOverImg.enabled == false) && (isQuit == false))
                     {
+                        gameOverImg.enabled = true;
                         gameOverAnim.Play();
                         endImg.enabled = true;
 
                         if (GameFlowManager.Inst.hasContinued == false)
                         {
+                            continueImg.enabled = true;
                             continueAnim.Play();
                         }
                     }

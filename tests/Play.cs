@@ -75,3 +75,24 @@ public static class PlayExtensions
         return game.Aiming();
     }
 }
+
+public static class Fates
+{
+    /// <summary>Brings the nearest enemy to row 2 and skips the shot, so the next step kills the player.</summary>
+    public static Play Die(this Play game)
+    {
+        var e = EnemyManager.Inst.activeEnemies.Where(o => !o.dead && !o.buried).OrderBy(o => o.boardZ).First();
+        e.boardZ = 2;
+        e.xform.position = new UnityEngine.Vector3(e.xform.position.x, 0, PlayerManager.Inst.playerForward.position.z + 14);
+        PlayerManager.Inst.skipShot = true;
+        game.Until(() => GameFlowManager.Inst.playingState == GameFlowManager.playingStates.ending);
+        return game;
+    }
+
+    /// <summary>Waits for the game-over animation to finish.</summary>
+    public static Play GameOverShown(this Play game)
+    {
+        game.Until(() => GameFlowManager.Inst.playingState == GameFlowManager.playingStates.ending && UIManager.Inst.gameOverImg.enabled && !UIManager.Inst.gameOverAnim.isPlaying);
+        return game;
+    }
+}

@@ -34,7 +34,7 @@ public class TurnTests
     {
         var game = new Play().Started();
         var rows = EnemyManager.Inst.activeEnemies.ToDictionary(e => e, e => e.boardZ);
-        game.Shoot(56, 10).TurnOver();
+        game.Shoot(55, 10).TurnOver();
         Assert.Equal(1, Flow.currentScore);
         Assert.Equal(14f, PlayerManager.Inst.playerForward.position.z);
         Assert.All(rows.Keys, e => Assert.Equal(rows[e] - 1, e.boardZ));
@@ -101,7 +101,7 @@ public class TurnTests
         var enemy = Nearest();
         float z = enemy.xform.position.z;
         float[] tiles = EnvManager.Inst.tiles.Select(t => t.xform.position.z).ToArray();
-        game.Shoot(56, 10).TurnOver();
+        game.Shoot(55, 10).TurnOver();
         Assert.Equal(14f - 140, PlayerManager.Inst.playerForward.position.z);
         Assert.Equal(z - 140, enemy.xform.position.z, 3);
         Assert.Equal(tiles.Select(t => t == Scene.FirstTileZ ? t + 420 : t - 140).ToArray(), EnvManager.Inst.tiles.Select(t => t.xform.position.z).ToArray());
@@ -140,7 +140,7 @@ public class TurnTests
         game.Run("click playButtonPressed");
         game.Aiming();
         Flow.currentScore = 5;
-        game.Shoot(56, 10).TurnOver();
+        game.Shoot(55, 10).TurnOver();
         Assert.True(PlayerManager.Inst.skillShot);
         var enemies = EnemyManager.Inst.activeEnemies;
         var target = Place(enemies[0], 3, 4);
