@@ -90,6 +90,7 @@ public class EndTests
         ammo.xform.position = new Vector3(-7, 0, 28);
         game.Shoot(-7, 24).TurnOver();
         Assert.Equal(2, UIManager.Inst.currentShotBonus);
+        Assert.True(ammo.dead && ammo.endFXP == null);
 
         game.Run("click shotBonusPress");
         Assert.True(UIManager.Inst.useShotBonus);

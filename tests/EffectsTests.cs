@@ -1,0 +1,74 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static PlayExtensions;
+
+public class EffectsTests
+{
+    [Fact]
+    public void TheFoldoutSlidesOpenAndShutAndTheStoreLinkOpensOnlyFromTheMenu()
+    {
+        var game = new Play().Booted();
+        game.Run("click alsoByDevPressed", "frames 30");
+        Assert.Equal(-300f, UIManager.Inst.aBDFoldout.anchoredPosition.y);
+        game.Run("click alsoByDevPressed", "frames 30");
+        Assert.Equal(0f, UIManager.Inst.aBDFoldout.anchoredPosition.y);
+        game.Run("click highriserPressed");
+        Assert.Single(game.Lines, l => l.StartsWith("open URL "));
+
+        game.Run("click playButtonPressed");
+        game.Aiming().Run("click highriserPressed", "click alsoByDevPressed", "frames 30");
+        Assert.Single(game.Lines, l => l.StartsWith("open URL "));
+        Assert.Equal(0f, UIManager.Inst.aBDFoldout.anchoredPosition.y);
+    }
+
+    static int Painted() => DecalManager.Inst.baseTex.Sum(t =>
+        Enumerable.Range(0, t.width * t.height).Count(i => t.GetPixel(i % t.width, i / t.width) != DecalManager.Inst.baseTexCol));
+
+    [Fact]
+    public void AKillSplatsTheFloorAndARunPlaysAmbienceRainAndNoMusic()
+    {
+        var game = new Play().Booted();
+        game.Run("frames 40");
+        Assert.Equal(1f, AudioManager.Inst.UIMusic.volume);
+        Assert.True(AudioManager.Inst.UIMusic.isPlaying);
+        EnvManager.Inst.rainChance = 100;
+        game.Run("click playButtonPressed");
+        game.Aiming().Run("frames 30");
+        Assert.Equal(0f, AudioManager.Inst.UIMusic.volume);
+        Assert.False(AudioManager.Inst.UIMusic.isPlaying);
+        Assert.True(AudioManager.Inst.rainSource.isPlaying);
+        Assert.Contains(AudioManager.Inst.audioMix, m => m.ambient && m.source.isPlaying);
+
+        var target = EnemyManager.Inst.activeEnemies.OrderBy(e => e.boardZ).First();
+        game.Shoot(target.xform.position.x, target.xform.position.z - 4);
+        Assert.True(game.Until(() => target.dead));
+        game.Run("frames 60");
+        Assert.True(Painted() > 0);
+    }
+
+    [Fact]
+    public void GameSoundsTakeTheLeastRecentlyUsedSlotButLeaveDominantOnes()
+    {
+        new Play().Started();
+        var mix = AudioManager.Inst.audioMix;
+        AudioManager.Inst.playPriorityGameSound(22, 0);
+        for (int i = 1; i <= mix.Length; i++) AudioManager.Inst.playPriorityGameSound(i, 0);
+        Assert.Equal(new[] { 2, 3, 4, 5, 6, 22 }, mix.Select(m => m.clip).OrderBy(c => c).ToArray());
+
+        AudioManager.Inst.playUISound(1);
+        AudioManager.Inst.playUISound(2);
+        Assert.Equal(1, AudioManager.Inst.UIAudio.clip);
+        Assert.Equal(2, AudioManager.Inst.UISubSource.clip);
+    }
+
+    [Fact]
+    public void SplatsPaintOnlyOnAFloor()
+    {
+        new Play().Booted();
+        DecalManager.Inst.splatHere(new Vector3(300, 1, 20), new Color(1, 0, 0));
+        Assert.Equal(0, Painted());
+        DecalManager.Inst.splatHere(new Vector3(0, 1, 20), new Color(1, 0, 0));
+        Assert.True(Painted() > 0);
+    }
+}
