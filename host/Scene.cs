@@ -546,8 +546,9 @@ public static class Scene
         for (int t = 0; t < 2; t++)
         {
             Transform grp = Xform("rightSide" + t);
-            Transform[] mid = new Transform[Tiles];
-            for (int m = 0; m < Tiles; m++) mid[m] = Xform("mid" + m, grp);
+            // Every tile may hold a middle piece when the next one is drawn, so one more is needed.
+            Transform[] mid = new Transform[Tiles + 1];
+            for (int m = 0; m < mid.Length; m++) mid[m] = Xform("mid" + m, grp);
             e.rightSideEnvs[t] = new EnvManager.rightSideEnv { name = "rightSide" + t, grp = grp, start = Xform("start", grp), end = Xform("end", grp), mid = mid };
         }
 

@@ -61,7 +61,10 @@ namespace UnityEngine
             }
             if (axis < 0 || exit < enter || enter <= 1e-4f || enter > maxDistance) return false;
             Vector3 n = axis == 0 ? new Vector3(-Math.Sign(d.x), 0, 0) : axis == 1 ? new Vector3(0, -Math.Sign(d.y), 0) : new Vector3(0, 0, -Math.Sign(d.z));
-            hit.point = origin + dir * enter;
+            // The point lies exactly on the face that was hit.
+            Vector3 local = o + d * enter;
+            if (axis == 0) local.x = n.x * half.x; else if (axis == 1) local.y = n.y * half.y; else local.z = n.z * half.z;
+            hit.point = t.TransformPoint(local + center);
             hit.normal = t.TransformDirection(n).normalized;
             hit.distance = enter;
             hit.collider = this;
