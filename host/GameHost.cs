@@ -46,10 +46,20 @@ public class GameHost
     {
         string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return true;
+        try { Run(words); }
+        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is TargetInvocationException)
+        {
+            output.WriteLine("error: " + (e.InnerException ?? e).Message);
+        }
+        return words[0] != "quit";
+    }
+
+    void Run(string[] words)
+    {
         switch (words[0])
         {
             case "quit":
-                return false;
+                break;
             case "frames":
                 Frames(int.Parse(words[1]));
                 break;
@@ -69,7 +79,6 @@ public class GameHost
                 output.WriteLine("unknown command: " + words[0]);
                 break;
         }
-        return true;
     }
 
     void Click(string handler, string arg)

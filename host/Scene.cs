@@ -445,7 +445,7 @@ public static class Scene
         e.emergeSpeedRange = new Vector2(0.8f, 1.2f); e.shieldMargin = 1f; e.warningTime = 0.5f;
         e.enemyLayer = Mask(EnemyLayer);
         e.spawnZ = 14; e.clearZ = 2; e.emergeFirstZ = 4; e.emergeLastZ = 9; e.removeOnZ = 0;
-        e.enemyMissileSpeed = 100f; e.enemyMissileRange = 60f;
+        e.enemyMissileSpeed = 100f; e.enemyMissileRange = 42f;
         e.enemyHitLayers = Mask(EnemyLayer, PlayerLayer, EnvLayer, VoxelLayer, BoundsLayer);
         e.debugRedMat = Mat("debugRed");
         e.extrasMat = Mat("extras"); e.extrasWarnMat = Mat("extrasWarn");

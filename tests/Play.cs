@@ -21,6 +21,14 @@ public class Play
     public void Run(params string[] commands)
     {
         foreach (string c in commands) Host.Execute(c);
+        NoErrors();
+    }
+
+    // A script error is reported by the engine stand-in and play goes on; a test fails on it.
+    void NoErrors()
+    {
+        string error = Lines.FirstOrDefault(l => l.StartsWith("error: "));
+        if (error != null) throw new InvalidOperationException(error);
     }
 
     /// <summary>Runs frames until the condition holds, at most the given number.</summary>
@@ -30,6 +38,7 @@ public class Play
         {
             if (condition()) return true;
             Host.Frames(1);
+            NoErrors();
         }
         return condition();
     }

@@ -122,7 +122,7 @@ public class TurnTests
     public void AnArchersMissileHittingThePlayerEndsTheGame()
     {
         var game = new Play().Started();
-        var archer = Place(EnemyManager.Inst.activeEnemies[0], 3, 6);
+        var archer = Place(EnemyManager.Inst.activeEnemies[0], 3, 4);
         archer.xform.position += new Vector3(7, 0, 0);
         archer.type = 1;
         PlayerManager.Inst.skipShot = true;

@@ -452,8 +452,9 @@ namespace UnityEngine
                 methods[(type, method)] = m;
             }
             if (m == null) return false;
+            // Like the engine, an exception in one script call is reported and the frame goes on.
             try { m.Invoke(mb, null); }
-            catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+            catch (TargetInvocationException e) { Report("error: " + e.InnerException.GetType().Name + " in " + type.Name + "." + method + ": " + e.InnerException.Message); }
             return true;
         }
 
