@@ -60,8 +60,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public Transform transform { get; private set; }
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -192,7 +190,7 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal readonly List<Transform> children = new List<Transform>();
         Transform parentXform;
@@ -223,10 +221,6 @@ namespace UnityEngine
             localScale = new Vector3(scale.x / ps.x, scale.y / ps.y, scale.z / ps.z);
         }
 
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
-        public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
-
         public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 inParent = localPosition + localRotation * Vector3.Scale(localScale, p);
@@ -241,7 +235,6 @@ namespace UnityEngine
         }
 
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
         public Vector3 position
         {
@@ -276,10 +269,8 @@ namespace UnityEngine
         }
 
         public void LookAt(Vector3 target) => forward = target - position;
-        public void LookAt(Transform target) => LookAt(target.position);
 
         public void Translate(float x, float y, float z) => position += rotation * new Vector3(x, y, z);
-        public void Translate(Vector3 v) => position += rotation * v;
     }
 
     public class RectTransform : Transform
@@ -291,8 +282,6 @@ namespace UnityEngine
     {
         public static float timeScale = 1f;
         public static float deltaTime => timeScale / Application.targetFrameRate;
-        public static float time;
-        public static int frameCount => EngineLoop.frameCount;
     }
 
     public static class Application
@@ -392,7 +381,6 @@ namespace UnityEngine
             behaviours.Clear(); coroutines.Clear(); pendingDestroy.Clear(); colliders.Clear(); ticking.Clear();
             frameCount = 0;
             Time.timeScale = 1f;
-            Time.time = 0f;
             Input.SetFinger(null);
             building = true;
         }
@@ -419,7 +407,6 @@ namespace UnityEngine
         public static void Frame()
         {
             frameCount++;
-            Time.time += Time.deltaTime;
             Call("Update");
             foreach (Coroutine co in coroutines.ToArray())
             {

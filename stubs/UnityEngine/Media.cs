@@ -10,21 +10,16 @@ namespace UnityEngine
     public class Material : Object
     {
         Dictionary<string, object> props = new Dictionary<string, object>();
-        public Material() { }
-        public Material(Material source) { props = new Dictionary<string, object>(source.props); name = source.name; }
         internal override void OnCopied() => props = new Dictionary<string, object>(props);
 
         T Get<T>(string key) => props.TryGetValue(key, out object v) && v is T t ? t : default(T);
         public void SetColor(string key, Color c) => props[key] = c;
         public Color GetColor(string key) => Get<Color>(key);
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public void SetFloat(string key, float v) => props[key] = v;
-        public float GetFloat(string key) => Get<float>(key);
         public void SetVector(string key, Vector4 v) => props[key] = v;
         public void SetTexture(string key, Texture t) => props[key] = t;
         public Texture GetTexture(string key) => Get<Texture>(key);
         public void SetTextureOffset(string key, Vector2 offset) => props[key + "_Offset"] = offset;
-        public Vector2 GetTextureOffset(string key) => Get<Vector2>(key + "_Offset");
     }
 
     public class Texture : Object
@@ -300,9 +295,7 @@ namespace UnityEngine
         public void SetTrigger(string key) { parameters[key] = true; PlayClip(key); }
         public void ResetTrigger(string key) => parameters[key] = false;
         public void SetFloat(string key, float value) => parameters[key] = value;
-        public float GetFloat(string key) => Get<float>(key);
         public void SetInteger(string key, int value) => parameters[key] = value;
-        public int GetInteger(string key) => Get<int>(key);
 
         AnimationClip Find(string clipName) =>
             runtimeAnimatorController == null ? null : Array.Find(runtimeAnimatorController.animationClips, c => c.name == clipName);
