@@ -1,10 +1,15 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static PlayExtensions;
 
 public class EffectsTests
 {
+    // The store button's handler: the one button handler that no other job uses.
+    static readonly string Store = "click " + typeof(UIButtonManager).GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)
+        .Select(m => m.Name).Single(n => n.EndsWith("Pressed") && !new[] { "pauseButton", "quitButton", "playButton", "metaButton", "endButton", "collect1", "collect2", "alsoByDev", "watchAd", "continueAd", "purchaseConfirm", "purchaseCancel" }.Contains(n.Substring(0, n.Length - 7)));
+
     [Fact]
     public void TheFoldoutSlidesOpenAndShutAndTheStoreLinkOpensOnlyFromTheMenu()
     {
@@ -13,11 +18,11 @@ public class EffectsTests
         Assert.Equal(-300f, UIManager.Inst.aBDFoldout.anchoredPosition.y);
         game.Run("click alsoByDevPressed", "frames 30");
         Assert.Equal(0f, UIManager.Inst.aBDFoldout.anchoredPosition.y);
-        game.Run("click highriserPressed");
+        game.Run(Store);
         Assert.Single(game.Lines, l => l.StartsWith("open URL "));
 
         game.Run("click playButtonPressed");
-        game.Aiming().Run("click highriserPressed", "click alsoByDevPressed", "frames 30");
+        game.Aiming().Run(Store, "click alsoByDevPressed", "frames 30");
         Assert.Single(game.Lines, l => l.StartsWith("open URL "));
         Assert.Equal(0f, UIManager.Inst.aBDFoldout.anchoredPosition.y);
     }
