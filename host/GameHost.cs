@@ -91,9 +91,6 @@ public class GameHost
 
     static string F(float v) => v.ToString("0.##", CultureInfo.InvariantCulture);
 
-    /// <summary>Board column of a world x (x = (column - 3) x 14 - 7).</summary>
-    public static int Column(float x) => Mathf.FloorToInt(x / Scene.TileSize) + 4;
-
     void Show()
     {
         GameFlowManager g = GameFlowManager.Inst;

@@ -544,9 +544,8 @@ namespace UnityEngine
                 g.components.Add(copy);
                 copy.OnCopied();
                 map[c] = copy;
+                copy.OnAdded();
                 if (copy is MonoBehaviour mb) { mb.awoken = false; behaviours.Add(mb); }
-                if (copy is Collider col) colliders.Add(col);
-                if (copy is ITicking tk) ticking.Add(tk);
             }
             foreach (Transform child in src.transform.children) CopyTree(child.gameObject, t, map);
             return g;
@@ -559,7 +558,7 @@ namespace UnityEngine
                     if (f.GetValue(c) is Object o && map.TryGetValue(o, out Object copy)) f.SetValue(c, copy);
         }
 
-        internal static void Register(ITicking t) { if (!ticking.Contains(t)) ticking.Add(t); }
+        internal static void Register(ITicking t) => ticking.Add(t);
 
         sealed class ReferenceEqualityComparer : IEqualityComparer<Object>
         {
