@@ -957,10 +957,11 @@ public class EnemyManager : MonoBehaviour {
 									busyEnemy = true;
 								}
 							}
-							// Aiming starts only after no enemy is busy, so missiles finish first; a
-							// player killed by a missile goes to the death sequence in moving instead.
-							if (!busyEnemy) {
-								GameFlowManager.Inst.playingState = PlayerManager.Inst.playerDead ? GameFlowManager.playingStates.moving : GameFlowManager.playingStates.aiming;
+							// Aiming starts only after no enemy is busy, so missiles finish first, and
+							// only while the player lives: PlayerManager runs a missile kill's death
+							// sequence here.
+							if (!busyEnemy && !PlayerManager.Inst.playerDead) {
+								GameFlowManager.Inst.playingState = GameFlowManager.playingStates.aiming;
 							}
 						}
 				} else if (instActive) {

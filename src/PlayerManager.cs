@@ -3046,6 +3046,11 @@ public class PlayerManager : MonoBehaviour
 					{
 						playerAnim.SetBool(ac_playerWalking, false);
 					}
+
+					if(playerDead)
+					{
+						deathSequence();
+					}
 				}
 
 				else if(GameFlowManager.Inst.playingState == GameFlowManager.playingStates.continuing)

@@ -126,9 +126,13 @@ public class TurnTests
         archer.xform.position += new Vector3(7, 0, 0);
         archer.type = 1;
         PlayerManager.Inst.skipShot = true;
+        Assert.True(game.Until(() => PlayerManager.Inst.playerDead, 600));
+        var rows = EnemyManager.Inst.activeEnemies.ToDictionary(e => e, e => e.boardZ);
         Assert.True(game.Until(() => Flow.playingState == GameFlowManager.playingStates.ending, 600));
-        Assert.Contains("state playing enemyAction", game.Lines);
-        Assert.True(PlayerManager.Inst.playerDead);
+        Assert.Equal(new[] { "state playing enemyAction", "state playing ending" }, game.Lines.Skip(game.Lines.Length - 2));
+        Assert.All(rows.Keys, e => Assert.Equal(rows[e], e.boardZ));
+        Assert.Equal(1, Flow.currentScore);
+        Assert.Contains(AudioManager.Inst.audioMix, m => m.clip == 22);
     }
 
     [Fact]
