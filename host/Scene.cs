@@ -458,7 +458,7 @@ public static class Scene
             new EnemyManager.baseEnemyData { name = "archer", inUse = true, frequency = 1, archery = true, obj = Enemy("archer"), missile = Template(Ren("dart").gameObject), mat = Mat("archer"), warnMat = Mat("archerWarn"), baseHitPoints = 1, hitFX = Effect("archerHit", 1f, -1, true, new Color(0.4f, 0f, 0.2f)) },
         };
         e.bestMarker = Xform("bestMarker");
-        e.emergeFX = Effect("emergeFX", 0.5f);
+        e.emergeFX = Effect("emergeFX", 0.5f, 19);
         e.helmetFX = Effect("helmetFX", 0.5f);
         e.shieldFX = Effect("shieldFX", 0.5f);
         e.dudShieldFX = Effect("dudShieldFX", 0.5f);
@@ -624,12 +624,16 @@ public static class Scene
         a.fadeMusicSpeed = 1f;
         a.fadeOutFactor = 2f;
         a.distanceFactor = 100f;
-        // Game sounds may take any mix slot; death and revive are dominant and kept.
+        // Game sounds may take any mix slot, but the footsteps (18) have slot 0 and the skids
+        // (24, 25) slot 1 of their own: PlayerManager checks a clip's first slot before playing
+        // it. Ambient clips fill every free slot, so they are short and the footsteps find slot
+        // 0 quiet during a walk. Death and revive are dominant and kept.
         a.prioritySounds = new AudioManager.clipClass[29];
         for (int i = 0; i < 29; i++)
             a.prioritySounds[i] = new AudioManager.clipClass
             {
-                name = "game" + i, clip = Sound("game" + i, 0.5f), sources = all, dominant = i == 22 || i == 23,
+                name = "game" + i, clip = Sound("game" + i, 0.5f), dominant = i == 22 || i == 23,
+                sources = i == 18 ? new[] { 0 } : i == 24 || i == 25 ? new[] { 1 } : all,
                 minVolume = 0.8f, maxVolume = 1f, minPitch = 0.95f, maxPitch = 1.05f,
             };
         a.UISounds = new AudioManager.clipClass[15];
@@ -643,7 +647,7 @@ public static class Scene
         for (int i = 0; i < 3; i++)
             a.ambientSounds[i] = new AudioManager.ambientAudio
             {
-                name = "ambient" + i, frequency = i + 1, clip = Sound("ambient" + i, 4f), minVolume = 0.3f, maxVolume = 0.5f, minPitch = 0.9f, maxPitch = 1.1f,
+                name = "ambient" + i, frequency = i + 1, clip = Sound("ambient" + i, 0.5f), minVolume = 0.3f, maxVolume = 0.5f, minPitch = 0.9f, maxPitch = 1.1f,
             };
     }
 

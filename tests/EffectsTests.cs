@@ -68,6 +68,31 @@ public class EffectsTests
     }
 
     [Fact]
+    public void FootstepsPlayInAWalkSkidsKeepToOneSlotAndAnEmergenceIsHeard()
+    {
+        var game = new Play().Started();
+        var mix = AudioManager.Inst.audioMix;
+        var emerging = EnemyManager.Inst.activeEnemies.OrderByDescending(e => e.boardZ).First();
+        emerging.buried = true;
+        emerging.emergeOnZ = emerging.boardZ - 1;
+        var target = EnemyManager.Inst.activeEnemies.Where(e => e.xform.position.x > 10).OrderBy(e => e.boardZ).First();
+        game.Shoot(target.xform.position.x, target.xform.position.z - 4);
+        bool footsteps = false, emerged = false;
+        var skidSlots = new System.Collections.Generic.HashSet<int>();
+        game.Until(() =>
+        {
+            for (int i = 0; i < mix.Length; i++)
+                if (mix[i].source.isPlaying && (mix[i].clip == 24 || mix[i].clip == 25)) skidSlots.Add(i);
+            footsteps |= Flow.playingState == GameFlowManager.playingStates.moving && mix[0].clip == 18 && mix[0].source.isPlaying;
+            emerged |= mix.Any(m => m.clip == 19 && m.source.isPlaying);
+            return emerged;
+        }, 600);
+        Assert.True(footsteps);
+        Assert.Equal(new[] { 1 }, skidSlots.ToArray());
+        Assert.True(emerged);
+    }
+
+    [Fact]
     public void SplatsPaintOnlyOnAFloor()
     {
         new Play().Booted();
