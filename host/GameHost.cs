@@ -47,9 +47,9 @@ public class GameHost
         string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return true;
         try { Run(words); }
-        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is TargetInvocationException)
+        catch (Exception e)
         {
-            output.WriteLine("error: " + (e.InnerException ?? e).Message);
+            output.WriteLine("error: " + line.Trim() + ": " + (e.InnerException ?? e).Message.Replace(Environment.NewLine, " "));
         }
         return words[0] != "quit";
     }

@@ -274,7 +274,6 @@ public static class Scene
         u.adCurrencys = new[] { UIA("adCurrency0", "currencyCollect", "currencyAcquire"), UIA("adCurrency1", "currencyCollect", "currencyAcquire"), UIA("adCurrency2", "currencyCollect", "currencyAcquire") };
         u.collectNUFAd = Img("collectNUFAd");
         u.invalidColour = new Color(0.5f, 0.5f, 0.5f, 1f);
-        u.lockAvailableColour = new Color(1f, 0.9f, 0.5f, 1f);
         u.bestComboNumber = Combo("bestCombo");
         u.toggleBonusNUF = Img("toggleBonusNUF");
         u.skillShotNUF = Img("skillShotNUF");
@@ -374,7 +373,7 @@ public static class Scene
         p.topWall = Box(top, new Vector3(0, 5, 201), new Vector3(2 * BoardEdge + 10, 20, 2));
         GameObject input = Obj("inputPlane", p.playerForward, default(Vector3), InputLayer);
         Box(input, new Vector3(0, 0, 96.5f), new Vector3(2 * BoardEdge, 0.2f, 207));
-        p.maxBouceCount = 20; p.startMoveCount = 0; p.snapMoveCount = 10; p.endTime = 1f;
+        p.startMoveCount = 0; p.snapMoveCount = 10; p.endTime = 1f;
         p.skidMarkXform = Ren("skidMark", p.playerXform).transform;
         p.skidMarkMat = Mat("skid");
         p.skidFadeSpeed = 2f; p.skidStartDepth = 0f; p.skidFactor = 0.1f;
@@ -389,7 +388,7 @@ public static class Scene
         p.resEffectRowRange = 3; p.resEffectRadius = 30; p.resMarkSize = 4f;
         p.rainFX = Particles("rain", null, true);
         p.inputLayer = Mask(InputLayer);
-        p.minShotZ = 7f; p.minArrowLength = 10f; p.arrowLength = 20f; p.maxArrowLength = 40f;
+        p.minShotZ = 7f; p.arrowLength = 20f;
         p.shotArrow = Ren("shotArrow").transform;
         p.arrowTip = Ren("arrowTip").transform;
         p.arrowHeight = 1f; p.aimEdgeX = BoardEdge; p.minHitY = 2f; p.maxHitY = 4f; p.camAimFactor = 10f;
@@ -422,7 +421,7 @@ public static class Scene
         p.endMarker = Ren("endMarker").transform;
         p.missileSpeed = 300f;
         p.shellForce = new Vector3(2, 3, 0); p.shellTorque = new Vector3(0, 5, 0); p.shellForceVariance = 1f;
-        p.shellDestroyZ = 50f; p.exploMarkDestroyZ = 100f; p.missileEndZ = -20f;
+        p.shellDestroyZ = 50f; p.exploMarkDestroyZ = 100f;
         p.hitLayers = Mask(EnvLayer, EnemyLayer, BonusLayer, VoxelLayer, BoundsLayer);
         p.playerLayer = Mask(PlayerLayer);
         p.maxRayYield = 200; p.yieldOnWhile = 0.01f;
@@ -437,7 +436,7 @@ public static class Scene
     {
         e.enemiesKill = true; e.friendlyFire = true;
         e.startSpawnRows = 6; e.startMaxRowSpawns = 3; e.maxMaxRowSpawn = 5; e.rowSpawnsUpPer = 4; e.columnFactor = 1f;
-        e.startMaxSpawns = 20; e.maxSpawnsUpPer = 5; e.noProgressPercent = 50;
+        e.startMaxSpawns = 20; e.noProgressPercent = 50;
         e.startEmergeSpawnMin = 3; e.startEmergeSpawnMax = 6; e.chanceForEmerge = 20;
         e.startHelmetSpawnMin = 2; e.startHelmetSpawnMax = 5; e.chanceForHelmet = 25;
         e.startShieldSpawnMin = 4; e.startShieldSpawnMax = 8; e.chanceForShield = 20;
@@ -529,7 +528,6 @@ public static class Scene
         e.flickerSpeed = 2f; e.flickerFrequency = 5; e.flickerStutter = 0.3f;
         e.streetLightMat = Mat("streetLight");
         e.envLayer = Mask(EnvLayer);
-        e.envObjectsGrp = Xform("envObjects");
         e.roadMats = new Material[Tiles + 1];
         for (int i = 0; i < e.roadMats.Length; i++) e.roadMats[i] = Mat("road" + i);
         e.housesGrp = Xform("houses");
@@ -592,14 +590,12 @@ public static class Scene
         v.colourModRange = 0.1f;
         v.explodeXDecay = 25; v.explodeYDecay = 25; v.explodeZDecay = 25;
         v.randomHitY = 0.3f;
-        v.chunkGrp = Xform("chunks");
         GameObject chunk = Obj("chunk", null, default(Vector3), VoxelLayer);
         chunk.AddComponent<MeshFilter>();
         chunk.AddComponent<MeshRenderer>();
         chunk.AddComponent<BoxCollider>();
         v.baseChunk = Template(chunk);
         v.blockSize = 1f;
-        v.discardPos = new Vector3(0, -300, 0);
         v.voxelLayer = Mask(VoxelLayer);
     }
 
@@ -660,7 +656,6 @@ public static class Scene
         c.cameraJink = Xform("cameraJink", c.cameraShake);
         c.gameCamera = Obj("camera", c.cameraJink).AddComponent<Camera>();
         c.gameCamera.transform.localRotation = Quaternion.Euler(90, 0, 0);
-        c.gameCamera.orthographic = true;
         c.gameCamera.orthographicSize = 110f;
         c.gameCamera.farClipPlane = 1000f;
         c.jinkAmount = 1f; c.jinkReturn = 5f;

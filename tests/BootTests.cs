@@ -73,6 +73,22 @@ public class BootTests
     }
 
     [Fact]
+    public void MistakesInCommandsOrTheSaveAreReportedAndPlayGoesOn()
+    {
+        var first = new Play();
+        foreach (string c in new[] { "click characterSlotDown", "frames 99999999999", "frames 90" }) first.Host.Execute(c);
+        Assert.Equal(2, first.Lines.Count(l => l.StartsWith("error: ")));
+        Assert.Equal(GameFlowManager.gameStates.menuIdle, GameFlowManager.Inst.gameState);
+        string[] content = Saved(first.Prefs, "content1");
+        content[4] = "99999999999";
+        Rewrite(first.Prefs, "content1", content);
+
+        var second = new Play(first.Prefs);
+        second.Host.Execute("frames 10");
+        Assert.True(second.Lines.Count(l => l.StartsWith("error: OverflowException in GameFlowManager.")) > 1);
+    }
+
+    [Fact]
     public void CharactersBeyondTheStoredUnlockSlotsStayLocked()
     {
         var first = new Play();

@@ -21,7 +21,6 @@ namespace UnityEngine
             return ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !IsNull(o);
         public override bool Equals(object o) => o is Object other ? this == other : o == null && IsNull(this);
         public override int GetHashCode() => base.GetHashCode();
 
@@ -144,7 +143,7 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
+        public string tag => gameObject.tag;
         internal virtual void OnAdded() { }
         public T GetComponent<T>() where T : class => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>() where T : class => gameObject.GetComponentInChildren<T>();
@@ -249,12 +248,6 @@ namespace UnityEngine
         }
 
         public Vector3 lossyScale => parentXform == null ? localScale : Vector3.Scale(parentXform.lossyScale, localScale);
-
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
 
         public Vector3 localEulerAngles
         {
@@ -441,15 +434,24 @@ namespace UnityEngine
             if (m == null) return false;
             // Like the engine, an exception in one script call is reported and the frame goes on.
             try { m.Invoke(mb, null); }
-            catch (TargetInvocationException e) { Report("error: " + e.InnerException.GetType().Name + " in " + type.Name + "." + method + ": " + e.InnerException.Message); }
+            catch (Exception e) { ReportError(e, type.Name + "." + method); }
             return true;
         }
 
+        // A coroutine step that throws is reported and ends the coroutine, as in the engine.
         internal static bool Step(Coroutine co)
         {
-            if (!co.routine.MoveNext()) return false;
+            try { if (!co.routine.MoveNext()) return false; }
+            catch (Exception e) { ReportError(e, co.owner.GetType().Name + " coroutine"); return false; }
             co.waitLeft = co.routine.Current is WaitForSeconds w ? w.seconds : 0f;
             return true;
+        }
+
+        // Mono passes some exceptions out of a reflection call unwrapped.
+        static void ReportError(Exception e, string where)
+        {
+            if (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
+            Report("error: " + e.GetType().Name + " in " + where + ": " + e.Message);
         }
 
         internal static void Wake(MonoBehaviour mb)

@@ -59,23 +59,13 @@ namespace UnityEngine
         Color[] cols = new Color[0];
         int[] tris = new int[0];
         Vector2[] uvs = new Vector2[0];
-        public Vector3[] normals { get; private set; } = new Vector3[0];
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set => verts = (Vector3[])value.Clone(); }
-        public Color[] colors { get => (Color[])cols.Clone(); set => cols = (Color[])value.Clone(); }
+        public Color[] colors { set => cols = (Color[])value.Clone(); }
         public int[] triangles { get => (int[])tris.Clone(); set => tris = (int[])value.Clone(); }
         public Vector2[] uv { get => (Vector2[])uvs.Clone(); set => uvs = (Vector2[])value.Clone(); }
-        public void Clear() { verts = new Vector3[0]; cols = new Color[0]; tris = new int[0]; uvs = new Vector2[0]; normals = new Vector3[0]; }
-        public void RecalculateNormals()
-        {
-            Vector3[] n = new Vector3[verts.Length];
-            for (int i = 0; i + 2 < tris.Length; i += 3)
-            {
-                Vector3 face = Vector3.Cross(verts[tris[i + 1]] - verts[tris[i]], verts[tris[i + 2]] - verts[tris[i]]);
-                for (int k = 0; k < 3; k++) n[tris[i + k]] += face;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            normals = n;
-        }
+        public void Clear() { verts = new Vector3[0]; cols = new Color[0]; tris = new int[0]; uvs = new Vector2[0];  }
+        // Normals serve lighting only, and nothing is drawn here.
+        public void RecalculateNormals() { }
     }
 
     public class MeshFilter : Component
@@ -91,7 +81,6 @@ namespace UnityEngine
                 if (!ownsMesh) { sharedMesh = sharedMesh == null ? new Mesh() : Instantiate(sharedMesh); ownsMesh = true; }
                 return sharedMesh;
             }
-            set { sharedMesh = value; ownsMesh = true; }
         }
     }
 
@@ -175,7 +164,7 @@ namespace UnityEngine
         }
     }
 
-    public enum WrapMode { Once = 1, Loop = 2, Default = 0 }
+    public enum WrapMode { Once = 1, Loop = 2 }
 
     public sealed class AnimationEvent
     {

@@ -130,7 +130,7 @@ namespace UnityEngine
         }
     }
 
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Impulse }
 
     // Records forces only; nothing is simulated.
     public class Rigidbody : Component
@@ -143,8 +143,6 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int DefaultRaycastLayers = ~4;
-
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask) =>
             Raycast(ray.origin, ray.direction, out hit, maxDistance, layerMask);
 
@@ -177,11 +175,10 @@ namespace UnityEngine
         }
     }
 
+    // Orthographic only, as the scene's camera is.
     public class Camera : Behaviour
     {
-        public bool orthographic;
         public float orthographicSize = 5f;
-        public float fieldOfView = 60f;
         public float farClipPlane = 1000f;
 
         public Ray ScreenPointToRay(Vector3 screen)
@@ -190,10 +187,7 @@ namespace UnityEngine
             float sy = (screen.y - Screen.height / 2f) / (Screen.height / 2f);
             Transform t = transform;
             Vector3 right = t.rotation * Vector3.right, up = t.rotation * Vector3.up, fwd = t.forward;
-            if (orthographic)
-                return new Ray(t.position + right * (sx * orthographicSize) + up * (sy * orthographicSize), fwd);
-            float k = (float)Math.Tan(fieldOfView * Math.PI / 360.0);
-            return new Ray(t.position, fwd + right * (sx * k) + up * (sy * k));
+            return new Ray(t.position + right * (sx * orthographicSize) + up * (sy * orthographicSize), fwd);
         }
     }
 }
