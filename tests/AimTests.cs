@@ -37,9 +37,12 @@ public class AimTests
     }
 
     [Fact]
-    public void ATouchThatMissesTheBoardFiresNothing()
+    public void AnAimMovedOffTheBoardFiresNothing()
     {
         var game = new Play().Started();
+        game.Run(Touch(20, 60), "frames 2");
+        Assert.True(PlayerManager.Inst.shotReady);
+        Assert.NotEmpty(PlayerManager.Inst.shots[0].hits);
         game.Run("touch 280 50", "frames 3", "release", "frames 3");
         Assert.False(PlayerManager.Inst.shotReady);
         Assert.Equal(GameFlowManager.playingStates.aiming, Flow.playingState);

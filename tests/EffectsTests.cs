@@ -27,8 +27,11 @@ public class EffectsTests
         Assert.Equal(0f, UIManager.Inst.aBDFoldout.anchoredPosition.y);
     }
 
-    static int Painted() => DecalManager.Inst.baseTex.Sum(t =>
-        Enumerable.Range(0, t.width * t.height).Count(i => t.GetPixel(i % t.width, i / t.width) != DecalManager.Inst.baseTexCol));
+    static int Painted(Play game)
+    {
+        game.Run("show");
+        return int.Parse(game.Lines.Last(l => l.StartsWith("painted: ")).Substring(9));
+    }
 
     [Fact]
     public void AKillSplatsTheFloorAndARunPlaysAmbienceRainAndNoMusic()
@@ -49,7 +52,7 @@ public class EffectsTests
         game.Shoot(target.xform.position.x, target.xform.position.z - 4);
         Assert.True(game.Until(() => target.dead));
         game.Run("frames 60");
-        Assert.True(Painted() > 0);
+        Assert.True(Painted(game) > 0);
     }
 
     [Fact]
@@ -95,10 +98,10 @@ public class EffectsTests
     [Fact]
     public void SplatsPaintOnlyOnAFloor()
     {
-        new Play().Booted();
+        var game = new Play().Booted();
         DecalManager.Inst.splatHere(new Vector3(300, 1, 20), new Color(1, 0, 0));
-        Assert.Equal(0, Painted());
+        Assert.Equal(0, Painted(game));
         DecalManager.Inst.splatHere(new Vector3(0, 1, 20), new Color(1, 0, 0));
-        Assert.True(Painted() > 0);
+        Assert.True(Painted(game) > 0);
     }
 }

@@ -5,26 +5,38 @@ using static PlayExtensions;
 
 public class EndTests
 {
-    static bool InMeta() => Flow.gameState == GameFlowManager.gameStates.menuMeta && !UIManager.Inst.transitionON;
+    // A bonus of that type in column 3, row 3: in line with a shot at (-7, 24).
+    static BonusManager.activeBonusData BonusInLine(BonusManager.bonusTypes type)
+    {
+        BonusManager.Inst.overrideBonuses = true;
+        BonusManager.Inst.bonusOverride = type;
+        BonusManager.Inst.spawnBonus(3, 0);
+        BonusManager.Inst.overrideBonuses = false;
+        var bonus = BonusManager.Inst.activeBonuses[0];
+        bonus.boardZ = 3;
+        bonus.xform.position = new Vector3(-7, 0, 28);
+        return bonus;
+    }
 
     [Fact]
     public void EndingARunRecordsItSavesTheHighScoreAndPaysOutInTheMetaMenu()
     {
         var game = new Play().Started();
-        game.Shoot(55, 10).TurnOver().Die().Run("frames 1");
-        Flow.collectibleCurrency = 2;
+        BonusInLine(BonusManager.bonusTypes.currency);
+        game.Shoot(-7, 24).TurnOver().Die().Run("frames 1");
+        Assert.Equal(1, Flow.collectibleCurrency);
         game.Run("click endButtonPressed", "frames 1");
         Assert.Equal(GameFlowManager.playingStates.ending, Flow.playingState);
         game.GameOverShown().Run("click endButtonPressed");
         Assert.True(game.Until(InMeta));
         Assert.True(game.Until(() => Flow.collectibleCurrency == 0));
-        Assert.Equal(2, Flow.currency);
+        Assert.Equal(1, Flow.currency);
         Assert.Equal(1, Flow.adCurrency);
         Assert.True(PlayerPrefs.HasKey("lastReplay"));
 
         new Play(game.Prefs).Booted();
         Assert.Equal(1, Flow.highScore);
-        Assert.Equal(2, Flow.currency);
+        Assert.Equal(1, Flow.currency);
     }
 
     [Fact]
@@ -81,13 +93,7 @@ public class EndTests
         var game = new Play().Started();
         game.Run("click shotBonusPress");
         Assert.False(UIManager.Inst.useShotBonus);
-        BonusManager.Inst.overrideBonuses = true;
-        BonusManager.Inst.bonusOverride = BonusManager.bonusTypes.ammo;
-        BonusManager.Inst.spawnBonus(3, 0);
-        BonusManager.Inst.overrideBonuses = false;
-        var ammo = BonusManager.Inst.activeBonuses[0];
-        ammo.boardZ = 3;
-        ammo.xform.position = new Vector3(-7, 0, 28);
+        var ammo = BonusInLine(BonusManager.bonusTypes.ammo);
         game.Shoot(-7, 24).TurnOver();
         Assert.Equal(2, UIManager.Inst.currentShotBonus);
         Assert.True(ammo.dead && ammo.endFXP == null);

@@ -6,8 +6,6 @@ using static PlayExtensions;
 
 public class MetaTests
 {
-    static bool InMeta() => Flow.gameState == GameFlowManager.gameStates.menuMeta && !UIManager.Inst.transitionON;
-
     static Play InMetaMenu(int currency = 0)
     {
         var game = new Play().Booted();
@@ -75,9 +73,11 @@ public class MetaTests
     public void TheStripWrapsBothWays()
     {
         var game = InMetaMenu();
+        Tap(game, 0, drag: -250);
+        Assert.Equal(0, UIManager.Inst.leftChar);
         Tap(game, 0, drag: 250);
-        Assert.Equal(3, UIManager.Inst.leftChar);
-        Assert.Equal(new[] { 3, 4, 0 }, UIManager.Inst.characterDisplay.Select(d => d.charID).ToArray());
+        Assert.Equal(4, UIManager.Inst.leftChar);
+        Assert.Equal(new[] { 4, 0, 1 }, UIManager.Inst.characterDisplay.Select(d => d.charID).ToArray());
     }
 
     [Fact]

@@ -48,6 +48,8 @@ public static class PlayExtensions
 {
     public static GameFlowManager Flow => GameFlowManager.Inst;
 
+    public static bool InMeta() => Flow.gameState == GameFlowManager.gameStates.menuMeta && !UIManager.Inst.transitionON;
+
     public static Play Booted(this Play game)
     {
         game.Until(() => Flow.gameState == GameFlowManager.gameStates.menuIdle && !UIManager.Inst.transitionON);
