@@ -63,7 +63,7 @@ namespace UnityEngine
         public Color[] colors { set => cols = (Color[])value.Clone(); }
         public int[] triangles { get => (int[])tris.Clone(); set => tris = (int[])value.Clone(); }
         public Vector2[] uv { get => (Vector2[])uvs.Clone(); set => uvs = (Vector2[])value.Clone(); }
-        public void Clear() { verts = new Vector3[0]; cols = new Color[0]; tris = new int[0]; uvs = new Vector2[0];  }
+        public void Clear() { verts = new Vector3[0]; cols = new Color[0]; tris = new int[0]; uvs = new Vector2[0]; }
         // Normals serve lighting only, and nothing is drawn here.
         public void RecalculateNormals() { }
     }
