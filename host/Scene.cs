@@ -18,36 +18,20 @@ public static class Scene
     public static void Build(string dataDir)
     {
         EngineLoop.BeginScene();
-        GameObject flow = Obj("GameFlowManager");
-        GameObject ui = Obj("UIManager");
-        GameObject buttons = Obj("UIButtonManager");
-        GameObject player = Obj("PlayerManager");
-        GameObject enemies = Obj("EnemyManager");
-        GameObject bonuses = Obj("BonusManager");
-        GameObject env = Obj("EnvManager");
-        GameObject voxels = Obj("VoxelManager");
-        GameObject handler = Obj("VoxelHandler");
-        GameObject decals = Obj("DecalManager");
-        GameObject audio = Obj("AudioManager");
-        GameObject cameras = Obj("CameraManager");
-        GameObject tilesObj = Obj("TileManager");
-
-        BuildFlow(flow.AddComponent<GameFlowManager>(), dataDir);
-        BuildUI(ui.AddComponent<UIManager>());
-        buttons.AddComponent<UIButtonManager>();
-        PlayerManager pm = player.AddComponent<PlayerManager>();
+        BuildFlow(Manager<GameFlowManager>(), dataDir);
+        BuildUI(Manager<UIManager>());
+        Manager<UIButtonManager>();
+        PlayerManager pm = Manager<PlayerManager>();
         BuildPlayer(pm);
-        BuildEnemies(enemies.AddComponent<EnemyManager>());
-        BuildBonuses(bonuses.AddComponent<BonusManager>());
-        EnvManager em = env.AddComponent<EnvManager>();
-        DecalManager dm = decals.AddComponent<DecalManager>();
-        BuildEnv(em, dm);
-        BuildVoxels(voxels.AddComponent<VoxelManager>());
-        VoxelHandler vh = handler.AddComponent<VoxelHandler>();
-        vh.modelFiles = new[] { Text(dataDir, "facade_a.txt"), Text(dataDir, "facade_b.txt") };
-        BuildAudio(audio.AddComponent<AudioManager>());
-        BuildCamera(cameras.AddComponent<CameraManager>(), pm.playerForward);
-        TileManager tm = tilesObj.AddComponent<TileManager>();
+        BuildEnemies(Manager<EnemyManager>());
+        BuildBonuses(Manager<BonusManager>());
+        EnvManager em = Manager<EnvManager>();
+        BuildEnv(em, Manager<DecalManager>());
+        BuildVoxels(Manager<VoxelManager>());
+        Manager<VoxelHandler>().modelFiles = new[] { Text(dataDir, "facade_a.txt"), Text(dataDir, "facade_b.txt") };
+        BuildAudio(Manager<AudioManager>());
+        BuildCamera(Manager<CameraManager>(), pm.playerForward);
+        TileManager tm = Manager<TileManager>();
         tm.boardXDim = 8;
         tm.boardZDim = 14;
         tm.boards = new TileManager.boardData[1];
@@ -55,6 +39,9 @@ public static class Scene
     }
 
     // ---- helpers -------------------------------------------------------------------------
+
+    // A manager: its own GameObject, named after its type.
+    static T Manager<T>() where T : MonoBehaviour => Obj(typeof(T).Name).AddComponent<T>();
 
     static GameObject Obj(string name, Transform parent = null, Vector3 local = default(Vector3), int layer = 0)
     {
@@ -516,7 +503,7 @@ public static class Scene
         e.voxelLeftWall = true;
         e.tileSize = TileSize;
         e.firstTileZ = FirstTileZ;
-        e.wallX = BoardEdge + 1; e.facadeX = BoardEdge + 1;
+        e.facadeX = BoardEdge + 1;
         e.entranceXform = Xform("entrance");
         Ren("gate", e.entranceXform);
         e.aimNUF = Ren("aimNUF");
@@ -553,6 +540,7 @@ public static class Scene
         // Tiles: a floor with UVs for decals, the left collider the voxel facades replace and
         // the wall on the right.
         e.tiles = new EnvManager.tileData[Tiles];
+        d.baseTexCol = new Color(0.3f, 0.3f, 0.3f, 1f);
         d.baseTex = new Texture2D[Tiles];
         d.floorMColl = new MeshCollider[Tiles];
         for (int i = 0; i < Tiles; i++)
@@ -565,13 +553,12 @@ public static class Scene
             d.floorMColl[i] = floor.AddComponent<MeshCollider>();
             d.floorMColl[i].sharedMesh = quad;
             d.baseTex[i] = new Texture2D(32, 40) { name = "floor" + i };
-            Fill(d.baseTex[i], new Color(0.3f, 0.3f, 0.3f, 1f));
+            Fill(d.baseTex[i], d.baseTexCol);
             GameObject left = Obj("leftSide", tile, default(Vector3), EnvLayer);
             GameObject right = Obj("rightWall", tile, default(Vector3), EnvLayer);
             Box(right, new Vector3(BoardEdge + 1, 10, TileSize * 5), new Vector3(2, 20, TileSize * 10));
             e.tiles[i] = new EnvManager.tileData { xform = tile, tileRen = floorRen, leftSideCol = Box(left, new Vector3(-BoardEdge - 1, 10, TileSize * 5), new Vector3(2, 20, TileSize * 10)) };
         }
-        d.baseTexCol = new Color(0.3f, 0.3f, 0.3f, 1f);
         d.splatLayer = Mask(FloorLayer);
         d.splatTex = new Texture2D(8, 8) { name = "splat" };
         Fill(d.splatTex, Color.white);
@@ -650,8 +637,7 @@ public static class Scene
     // A top-down orthographic camera over the board, following the player's forward point.
     static void BuildCamera(CameraManager c, Transform playerForward)
     {
-        c.cameraXform = Xform("cameraRig", playerForward, new Vector3(0, 100, 80));
-        c.cameraAim = Xform("cameraAim", c.cameraXform);
+        c.cameraAim = Xform("cameraAim", Xform("cameraRig", playerForward, new Vector3(0, 100, 80)));
         c.cameraShake = Xform("cameraShake", c.cameraAim);
         c.cameraJink = Xform("cameraJink", c.cameraShake);
         c.gameCamera = Obj("camera", c.cameraJink).AddComponent<Camera>();

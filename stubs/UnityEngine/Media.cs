@@ -279,21 +279,15 @@ namespace UnityEngine
         {
             bool was = GetBool(key);
             parameters[key] = value;
-            if (value && !was) PlayClip(key);
+            if (value && !was) Play(key);
         }
-        public void SetTrigger(string key) { parameters[key] = true; PlayClip(key); }
+        public void SetTrigger(string key) { parameters[key] = true; Play(key); }
         public void ResetTrigger(string key) => parameters[key] = false;
         public void SetFloat(string key, float value) => parameters[key] = value;
         public void SetInteger(string key, int value) => parameters[key] = value;
 
         AnimationClip Find(string clipName) =>
             runtimeAnimatorController == null ? null : Array.Find(runtimeAnimatorController.animationClips, c => c.name == clipName);
-
-        void PlayClip(string clipName)
-        {
-            AnimationClip clip = Find(clipName);
-            if (clip != null) { current = clip; time = 0f; stopped = false; }
-        }
 
         public void Play(string stateName) => Play(stateName, -1, 0f);
         public void Play(string stateName, int layer, float normalizedTime)
