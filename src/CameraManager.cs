@@ -45,7 +45,7 @@ public class CameraManager : MonoBehaviour
 	float shakeRotSpdDecay;
 
 	Vector3 shakeGoalPos;
-	Quaternion shakeGoalRot;
+	Quaternion shakeGoalRot = Quaternion.identity;
 
 	bool shaking = false;
 	bool jinked = false;

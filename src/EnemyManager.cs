@@ -332,9 +332,9 @@ public class EnemyManager : MonoBehaviour {
 		int playerOutX = Mathf.FloorToInt((PlayerManager.Inst.playerXform.position.x / tileSize) + 4);
 		bool[] trueSpawn = new bool[8];
 		spawnOnX.Clear();
-		// Next's upper bound is exclusive, so the drift is -2, -1, 0 or 1 column.
-		int randomVel = GameFlowManager.Inst.enemyRandom.Next(0, 4) - 2;
-		int randomBVel = GameFlowManager.Inst.enemyRandom.Next(0, 4) - 2;
+		// Next's upper bound is exclusive, so the drift is -2 to 2 columns, as likely either way.
+		int randomVel = GameFlowManager.Inst.enemyRandom.Next(0, 5) - 2;
+		int randomBVel = GameFlowManager.Inst.enemyRandom.Next(0, 5) - 2;
 		int v = velocity + randomVel;
 		// If the drift would push the path off the eight columns, it is undone and the path keeps
 		// its previous column.
@@ -710,6 +710,9 @@ public class EnemyManager : MonoBehaviour {
 	
 	public void destroyEnemies() {		// destroy all enemies
 		for (int i = 0; i < activeEnemies.Count; i++) {
+			if (activeEnemies[i].mat != baseEnemies[activeEnemies[i].type].mat) {
+				Destroy(activeEnemies[i].mat);
+			}
 			Destroy(activeEnemies[i].obj);
 		}
 		activeEnemies.Clear();

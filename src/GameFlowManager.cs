@@ -862,11 +862,14 @@ public class GameFlowManager : MonoBehaviour
 			
 			options.resultCallback = AdCallbackhandler;
 			
-			// If no ad is ready nothing is shown and no callback comes, so the state stays
-			// showingAd.
+			// If no ad is ready nothing is shown, and play returns as from a failed ad.
 			if (Advertisement.IsReady(null)) 
 			{
 				Advertisement.Show(null, options);
+			}
+			else
+			{
+				AdCallbackhandler(ShowResult.Failed);
 			}
 		}
 		else

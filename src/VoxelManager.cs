@@ -177,8 +177,8 @@ public class VoxelManager : MonoBehaviour {
     public void resetChunk(int thisChunk, Vector3 thisPos, int modelID) {
         intV3 dim = VoxelHandler.Inst.models[modelID].modelDim;
 
-        // The GameObject, mesh and collider are reused. Only the block data and transform are
-        // replaced, and the queued rebuild regenerates the mesh.
+        // The GameObject, mesh and collider are reused. Only the block data, transform and a box
+        // collider's size are replaced, and the queued rebuild regenerates the mesh.
         chunks[thisChunk].verts.Clear();
         chunks[thisChunk].tris.Clear();
         chunks[thisChunk].uvs.Clear();
@@ -195,6 +195,10 @@ public class VoxelManager : MonoBehaviour {
         chunks[thisChunk].chunkDim.z = dim.z;
 
         chunks[thisChunk].chunkMid = new Vector3(((int)(dim.x / 2)) * blockSize, ((int)(dim.y / 2)) * blockSize, ((int)(dim.z / 2)) * blockSize);
+
+        if (!chunks[thisChunk].useMeshColl) {
+            ((BoxCollider)chunks[thisChunk].coll).size = new Vector3(dim.x, dim.y, dim.z);
+        }
 
         chunks[thisChunk].blocks = new bool[dim.x, dim.y, dim.z];
         chunks[thisChunk].affectedBlocks = new bool[dim.x, dim.y, dim.z];

@@ -46,6 +46,18 @@ public class EndTests
         game.Die().GameOverShown();
         Assert.True(UIManager.Inst.continueImg.enabled);
         var near = EnemyManager.Inst.activeEnemies.Where(e => !e.dead && e.boardZ <= 3).ToList();
+
+        // With no ad ready, play returns to the game over without a continue.
+        UnityEngine.Advertisements.Advertisement.ready = false;
+        try { game.Run("click continueAdPressed", "frames 60"); }
+        finally { UnityEngine.Advertisements.Advertisement.ready = true; }
+        Assert.Equal(GameFlowManager.gameStates.playing, Flow.gameState);
+        Assert.Equal(GameFlowManager.playingStates.ending, Flow.playingState);
+        Assert.False(Flow.hasContinued);
+        Assert.DoesNotContain("ad shown", game.Lines);
+        game.GameOverShown();
+        Assert.True(UIManager.Inst.continueImg.enabled);
+
         game.Run("click continueAdPressed");
         game.Aiming();
         Assert.Contains("ad shown", game.Lines);

@@ -104,6 +104,12 @@ public class MetaTests
         Assert.DoesNotContain("ad shown", game.Lines);
 
         Flow.adCurrency = 2;
+        UnityEngine.Advertisements.Advertisement.ready = false;
+        try { game.Run("click watchAdPressed", "frames 60"); }
+        finally { UnityEngine.Advertisements.Advertisement.ready = true; }
+        Assert.True(InMeta());
+        Assert.Equal(2, Flow.adCurrency);
+
         game.Run("click watchAdPressed");
         Assert.True(game.Until(() => Flow.adCurrency == 0 && InMeta()));
         Assert.Contains("ad shown", game.Lines);

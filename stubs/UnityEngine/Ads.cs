@@ -1,5 +1,6 @@
-// Stand-in for the ads SDK (UnityEngine.Advertisements): an ad is always ready, showing one only
-// reports it and then answers that it finished. Nothing is shown and no server is reached.
+// Stand-in for the ads SDK (UnityEngine.Advertisements): an ad is ready unless a test sets ready
+// false; showing one only reports it and then answers that it finished. Nothing is shown and no
+// server is reached.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -13,7 +14,9 @@ namespace UnityEngine.Advertisements
 
     public static class Advertisement
     {
-        public static bool IsReady(string placementId) => true;
+        public static bool ready = true;
+
+        public static bool IsReady(string placementId) => ready;
 
         public static void Show(string placementId, ShowOptions options)
         {
