@@ -48,9 +48,7 @@ public class EndTests
         var near = EnemyManager.Inst.activeEnemies.Where(e => !e.dead && e.boardZ <= 3).ToList();
 
         // With no ad ready, play returns to the game over without a continue.
-        UnityEngine.Advertisements.Advertisement.ready = false;
-        try { game.Run("click continueAdPressed", "frames 60"); }
-        finally { UnityEngine.Advertisements.Advertisement.ready = true; }
+        game.RunWithNoAdReady("click continueAdPressed", "frames 60");
         Assert.Equal(GameFlowManager.gameStates.playing, Flow.gameState);
         Assert.Equal(GameFlowManager.playingStates.ending, Flow.playingState);
         Assert.False(Flow.hasContinued);

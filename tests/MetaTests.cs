@@ -104,9 +104,7 @@ public class MetaTests
         Assert.DoesNotContain("ad shown", game.Lines);
 
         Flow.adCurrency = 2;
-        UnityEngine.Advertisements.Advertisement.ready = false;
-        try { game.Run("click watchAdPressed", "frames 60"); }
-        finally { UnityEngine.Advertisements.Advertisement.ready = true; }
+        game.RunWithNoAdReady("click watchAdPressed", "frames 60");
         Assert.True(InMeta());
         Assert.Equal(2, Flow.adCurrency);
 

@@ -79,6 +79,14 @@ public static class PlayExtensions
         return game;
     }
 
+    /// <summary>Runs the commands while the ads stand-in has no ad ready.</summary>
+    public static void RunWithNoAdReady(this Play game, params string[] commands)
+    {
+        UnityEngine.Advertisements.Advertisement.ready = false;
+        try { game.Run(commands); }
+        finally { UnityEngine.Advertisements.Advertisement.ready = true; }
+    }
+
     /// <summary>Runs until the shot and the turn after it are over.</summary>
     public static Play TurnOver(this Play game)
     {
