@@ -167,7 +167,7 @@ public class AudioManager : MonoBehaviour
 
 			if (foundSource)
 			{
-				int randNum = Mathf.FloorToInt (Random.Range (0, ambientMix.Count));
+				int randNum = Random.Range (0, ambientMix.Count);
 				int newClip = ambientMix [randNum];
 				audioMix [availableSpot].source.Stop ();
 				audioMix [availableSpot].source.clip = ambientSounds [newClip].clip;

@@ -370,7 +370,7 @@ public class BonusManager : MonoBehaviour
 		{
 			// This shifts every bonus back by the same fixed 140 units in z, which must match the
 			// distance the world itself is wrapped by.
-			activeBonuses [i].xform.transform.position -= new Vector3 (0, 0, 140);
+			activeBonuses [i].xform.position -= new Vector3 (0, 0, 140);
 		}
 	}
 

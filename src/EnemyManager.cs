@@ -261,7 +261,7 @@ public class EnemyManager : MonoBehaviour {
 			for (int t = 0; t < activeEnemies.Count; t++) {
 				// Each starting row is pushed back one tile before the next is spawned, so the
 				// board is pre-filled with startSpawnRows rows.
-				activeEnemies[t].xform.transform.position -= new Vector3(0f, 0f, tileSize);
+				activeEnemies[t].xform.position -= new Vector3(0f, 0f, tileSize);
 			}
 			// Bonuses advance together with enemies to keep their rows aligned.
 			advanceEnemies();
@@ -725,7 +725,7 @@ public class EnemyManager : MonoBehaviour {
 	public void wrapEnemies() {
 		for (int i = 0; i < activeEnemies.Count; i++) {
 			// The best marker is moved by the same amount to stay aligned with the enemies.
-			activeEnemies[i].xform.transform.position -= new Vector3(0f, 0f, 140f);
+			activeEnemies[i].xform.position -= new Vector3(0f, 0f, 140f);
 		}
 		if (bestMarkerON) {
 			bestMarker.position -= new Vector3(0f, 0f, 140f);

@@ -108,7 +108,7 @@ public class GameFlowManager : MonoBehaviour
 		
 		lastGameState = gameStates.none;
 		
-		Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		
 		gotSeed = false;
 		

@@ -2176,13 +2176,13 @@ public class PlayerManager : MonoBehaviour
 
 			if(childXforms[c].tag == headTag)
 			{
-				playerHead = childXforms[c].transform;
+				playerHead = childXforms[c];
 				childXforms[c].GetComponent<Renderer>().sharedMaterial = UIManager.Inst.characterTable[playerID].mat;
 			}
 
 			if(childXforms[c].tag == torsoTag)
 			{
-				playerTorso = childXforms[c].transform;
+				playerTorso = childXforms[c];
 				childXforms[c].GetComponent<Renderer>().sharedMaterial = UIManager.Inst.characterTable[playerID].mat;
 			}
 

@@ -750,12 +750,11 @@ public class UIManager : MonoBehaviour
             thisNumber.thosImg.enabled = false;
         }
 
-        // The value is a whole number, so FloorToInt changes nothing. Example: 1234 splits into
-        // ones 4, tens 3, huns 2, thos 1.
-        int ones = Mathf.FloorToInt(thisValue % 10);
-        int tens = Mathf.FloorToInt((thisValue / 10) % 10);
-        int huns = Mathf.FloorToInt((thisValue / 100) % 10);
-        int thos = Mathf.FloorToInt((thisValue / 1000) % 10);
+        // Example: 1234 splits into ones 4, tens 3, huns 2, thos 1.
+        int ones = thisValue % 10;
+        int tens = (thisValue / 10) % 10;
+        int huns = (thisValue / 100) % 10;
+        int thos = (thisValue / 1000) % 10;
 
         if (thisNumber.smallNums == true)
         {
@@ -870,8 +869,8 @@ public class UIManager : MonoBehaviour
             thisNumber.tensImg.enabled = false;
         }
 
-        int ones = Mathf.FloorToInt(thisValue % 10);
-        int tens = Mathf.FloorToInt((thisValue / 10) % 10);
+        int ones = thisValue % 10;
+        int tens = (thisValue / 10) % 10;
 
         thisNumber.onesImg.sprite = largeNumberSprites[ones];
         thisNumber.tensImg.sprite = largeNumberSprites[tens];
@@ -1123,8 +1122,8 @@ public class UIManager : MonoBehaviour
             {
                 // Wraps the order index into range. Example: 6 characters, leftChar 5 and slot 2
                 // give order 7, and 7 - 6*1 = 1.
-                int temp = Mathf.FloorToInt(charOrder / characterTable.Length);
-                charOrder -= (characterTable.Length * temp);
+                int wraps = charOrder / characterTable.Length;
+                charOrder -= (characterTable.Length * wraps);
             }
 
             bool targetFound = false;
@@ -1301,7 +1300,7 @@ public class UIManager : MonoBehaviour
                 purchasingChar = clickedChar;
                 requiresConfirm = true;
                 characterDisplay[clickedChar].purchaseImg.enabled = true;
-                purchaseCurrency = (float)GameFlowManager.Inst.currency;
+                purchaseCurrency = GameFlowManager.Inst.currency;
                 purchaseAmount = characterTable[characterDisplay[clickedChar].charID].price;
 
                 confirmAnim.Play("cCFadeIn");

@@ -132,7 +132,7 @@ public class VoxelManager : MonoBehaviour {
         chunks[thisIndex].chunkDim.y = dim.y;
         chunks[thisIndex].chunkDim.z = dim.z;
 
-        chunks[thisIndex].chunkMid = new Vector3(((int)(dim.x / 2)) * blockSize, ((int)(dim.y / 2)) * blockSize, ((int)(dim.z / 2)) * blockSize);
+        chunks[thisIndex].chunkMid = new Vector3((dim.x / 2) * blockSize, (dim.y / 2) * blockSize, (dim.z / 2) * blockSize);
 
         chunks[thisIndex].blocks = new bool[dim.x, dim.y, dim.z];
         chunks[thisIndex].affectedBlocks = new bool[dim.x, dim.y, dim.z];
@@ -194,7 +194,7 @@ public class VoxelManager : MonoBehaviour {
         chunks[thisChunk].chunkDim.y = dim.y;
         chunks[thisChunk].chunkDim.z = dim.z;
 
-        chunks[thisChunk].chunkMid = new Vector3(((int)(dim.x / 2)) * blockSize, ((int)(dim.y / 2)) * blockSize, ((int)(dim.z / 2)) * blockSize);
+        chunks[thisChunk].chunkMid = new Vector3((dim.x / 2) * blockSize, (dim.y / 2) * blockSize, (dim.z / 2) * blockSize);
 
         if (!chunks[thisChunk].useMeshColl) {
             ((BoxCollider)chunks[thisChunk].coll).size = new Vector3(dim.x, dim.y, dim.z);
@@ -705,9 +705,9 @@ public class VoxelManager : MonoBehaviour {
     /// </summary>
     private void makeIsolateArrays(int thisChunk) {
         //-- centre isolate
-        int midX = Mathf.RoundToInt(chunks[thisChunk].chunkDim.x / 2);
-        int midY = Mathf.RoundToInt(chunks[thisChunk].chunkDim.y / 2);
-        int midZ = Mathf.RoundToInt(chunks[thisChunk].chunkDim.z / 2);
+        int midX = chunks[thisChunk].chunkDim.x / 2;
+        int midY = chunks[thisChunk].chunkDim.y / 2;
+        int midZ = chunks[thisChunk].chunkDim.z / 2;
 
         // clearAffected must come before each fill. Otherwise blocks reached from an earlier seed
         // would count as already visited and block this fill.
