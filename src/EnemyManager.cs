@@ -632,8 +632,7 @@ public class EnemyManager : MonoBehaviour {
 				if (thisHit.helmetHit || thisHit.kill) {
 					activeEnemies[thisHit.hitID].helmet.enabled = false;
 					activeEnemies[thisHit.hitID].helmetON = false;
-					Vector3 pos = activeEnemies[thisHit.hitID].helmet.transform.position;
-					Instantiate(helmetFX, pos, Quaternion.identity);
+					Instantiate(helmetFX, activeEnemies[thisHit.hitID].helmet.transform.position, Quaternion.identity);
 					// Resource explosions kill silently and do not add to the combo.
 					if (deathType != deathTypes.resExplosion) {
 						AudioManager.Inst.playPriorityGameSound(21, thisHit.hitPoint.z);
@@ -649,8 +648,7 @@ public class EnemyManager : MonoBehaviour {
 					activeEnemies[thisHit.hitID].shield.enabled = false;
 					activeEnemies[thisHit.hitID].shieldArm.enabled = false;
 					activeEnemies[thisHit.hitID].blankArm.enabled = true;
-					Vector3 pos = activeEnemies[thisHit.hitID].shield.transform.position;
-					Instantiate(shieldFX, pos, Quaternion.identity);
+					Instantiate(shieldFX, activeEnemies[thisHit.hitID].shield.transform.position, Quaternion.identity);
 				}
 				GameObject hit = Instantiate(baseEnemies[activeEnemies[thisHit.hitID].type].hitFX, thisHit.hitPoint, Quaternion.identity) as GameObject;
 				hit.transform.forward = thisHit.hitNormal;
@@ -748,23 +746,20 @@ public class EnemyManager : MonoBehaviour {
 	private void enemyDeath(int thisEnemy) {
 		if (activeEnemies[thisEnemy].helmet.enabled) {
 			activeEnemies[thisEnemy].helmet.enabled = false;
-			Vector3 pos = activeEnemies[thisEnemy].helmet.transform.position;
-			Instantiate(helmetFX, pos, Quaternion.identity);
+			Instantiate(helmetFX, activeEnemies[thisEnemy].helmet.transform.position, Quaternion.identity);
 		}
 		if (activeEnemies[thisEnemy].shield.enabled) {
 			activeEnemies[thisEnemy].shield.enabled = false;
 			activeEnemies[thisEnemy].shieldArm.enabled = false;
 			activeEnemies[thisEnemy].blankArm.enabled = true;
-			Vector3 pos = activeEnemies[thisEnemy].shield.transform.position;
-			Instantiate(shieldFX, pos, Quaternion.identity);
+			Instantiate(shieldFX, activeEnemies[thisEnemy].shield.transform.position, Quaternion.identity);
 		}
 		activeEnemies[thisEnemy].col.enabled = false;
 		activeEnemies[thisEnemy].dead = true;
 		activeEnemies[thisEnemy].busy = false;
 		activeEnemies[thisEnemy].deathTimer = deathTime;
 		
-		Material copyMat = Instantiate(consumeMat) as Material;
-		activeEnemies[thisEnemy].mat = copyMat;
+		activeEnemies[thisEnemy].mat = Instantiate(consumeMat) as Material;
 		// Colour and texture are read from the renderer's current material before it is replaced
 		// below. Swapping this order would copy from the dissolve material itself.
 		activeEnemies[thisEnemy].mat.SetColor("_Color", activeEnemies[thisEnemy].rens[0].sharedMaterial.GetColor("_Color"));

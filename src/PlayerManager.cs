@@ -446,9 +446,8 @@ public class PlayerManager : MonoBehaviour
 
 		if(BonusManager.Inst.collectedAmmo > 0)
 		{
-			int ammoTemp = UIManager.Inst.currentShotBonus + BonusManager.Inst.collectedAmmo;
 			// Collected ammo adds to the shot bonus, capped at 6 shots.
-			UIManager.Inst.currentShotBonus = Mathf.Min(6, ammoTemp);
+			UIManager.Inst.currentShotBonus = Mathf.Min(6, UIManager.Inst.currentShotBonus + BonusManager.Inst.collectedAmmo);
 
 			BonusManager.Inst.collectedAmmo = 0;
 			UIManager.Inst.gotShotBonus = true;
@@ -2032,8 +2031,7 @@ public class PlayerManager : MonoBehaviour
 
 		if(drawDebugEnd)
         {
-            Vector3 target = new Vector3(playerResultX, 0.3f, playerXform.position.z);
-            endMarker.position = target;
+            endMarker.position = new Vector3(playerResultX, 0.3f, playerXform.position.z);
             endMarker.GetComponent<Renderer>().enabled = true;
         }
 
@@ -3197,11 +3195,9 @@ public class PlayerManager : MonoBehaviour
 
 					// The rotation is applied on top of the animated local pose each frame, so
 					// this runs in LateUpdate after the animator.
-					Quaternion temp = playerTorso.localRotation * torsoActual;
-					playerTorso.localRotation = temp;
+					playerTorso.localRotation *= torsoActual;
 
-					Quaternion tempH = playerHead.localRotation * headActual;
-					playerHead.localRotation = tempH;
+					playerHead.localRotation *= headActual;
 				}
 
 				else
@@ -3210,8 +3206,7 @@ public class PlayerManager : MonoBehaviour
 					
 					headActual = headGoal;
 
-					Quaternion tempH = playerHead.localRotation * headActual;
-					playerHead.localRotation = tempH;
+					playerHead.localRotation *= headActual;
 				}
 			}
 
@@ -3220,14 +3215,12 @@ public class PlayerManager : MonoBehaviour
 			{
 				if(playerTorso != null)
 				{
-					Quaternion temp = playerTorso.localRotation * torsoActual;
-					playerTorso.localRotation = temp;
+					playerTorso.localRotation *= torsoActual;
 				}
 
 				if(playerHead != null)
 				{
-					Quaternion tempH = playerHead.localRotation * headActual;
-					playerHead.localRotation = tempH;
+					playerHead.localRotation *= headActual;
 				}
 			}
 		}

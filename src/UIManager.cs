@@ -1863,8 +1863,7 @@ public class UIManager : MonoBehaviour
                     // purchaseCharacter runs.
                     purchaseCurrency = Mathf.MoveTowards(purchaseCurrency, GameFlowManager.Inst.currency - (float)purchaseAmount, currencySpeed * purchaseAmount * Time.deltaTime);
 
-                    int tempCurrency = Mathf.RoundToInt(purchaseCurrency);
-                    updateNumbers(tempCurrency, currencyNumber);
+                    updateNumbers(Mathf.RoundToInt(purchaseCurrency), currencyNumber);
                 }
             }
         }
