@@ -76,13 +76,13 @@ public class DecalManager : MonoBehaviour {
 
 				int channel = UnityEngine.Random.Range (0, 4);
 
-				float ranse = UnityEngine.Random.Range (-shadeChange, shadeChange);
+				float shadeShift = UnityEngine.Random.Range (-shadeChange, shadeChange);
 
 				// The += also shifts the caller's copy of thisColour, then all three channels move
-				// by the same ranse so the hue is kept and only the shade changes.
-				Color splatColour = new Color (thisColour.r += ranse, 
-					thisColour.g += ranse, 
-					thisColour.b += ranse, 
+				// by the same shadeShift so the hue is kept and only the shade changes.
+				Color splatColour = new Color (thisColour.r += shadeShift, 
+					thisColour.g += shadeShift, 
+					thisColour.b += shadeShift, 
 					1f);
 
 				// Centres the splat on the hit: with a 64-pixel-high splat and pixelUV.y = 300,
@@ -92,51 +92,51 @@ public class DecalManager : MonoBehaviour {
 
 				int ranRot = Random.Range (0, 4);
 
-				int iHatch = 0;
+				int splatX = 0;
 
-				int jHatch = 0;
-				int jReset = 0;
-				int ijAdd = 1;
+				int splatXStart = 0;
+				int splatY = 0;
+				int splatXStep = 1;
 
-				int ijAdd2 = 1;
+				int splatYStep = 1;
 
-				// ijAdd walks columns forward or backward and ijAdd2 walks rows, so the four cases
-				// give the splat's flip variants; reversed columns start from width - 1.
+				// splatXStep walks columns forward or backward and splatYStep walks rows, so the four
+				// cases give the splat's flip variants; reversed columns start from width - 1.
 				switch (ranRot) {
 				case 0: 
-					iHatch = 0;
-					jHatch = 0;
-					jReset = 0;
-					ijAdd = 1;
-					ijAdd2 = 1;
+					splatX = 0;
+					splatXStart = 0;
+					splatY = 0;
+					splatXStep = 1;
+					splatYStep = 1;
 					break;
 				case 1: 
-					iHatch = splatTex.width - 1;
-					jHatch = splatTex.width - 1;
-					jReset = 0;
-					ijAdd = -1;
-					ijAdd2 = 1;
+					splatX = splatTex.width - 1;
+					splatXStart = splatTex.width - 1;
+					splatY = 0;
+					splatXStep = -1;
+					splatYStep = 1;
 					break;
 				case 2: 
-					iHatch = 0;
-					jHatch = 0;
-					jReset = splatTex.height - 1;
-					ijAdd = 1;
-					ijAdd2 = -1;
+					splatX = 0;
+					splatXStart = 0;
+					splatY = splatTex.height - 1;
+					splatXStep = 1;
+					splatYStep = -1;
 					break;
 				case 3: 
-					iHatch = splatTex.width - 1;
-					jHatch = splatTex.width - 1;
-					jReset = splatTex.height - 1;
-					ijAdd = -1;
-					ijAdd2 = -1;
+					splatX = splatTex.width - 1;
+					splatXStart = splatTex.width - 1;
+					splatY = splatTex.height - 1;
+					splatXStep = -1;
+					splatYStep = -1;
 					break;
 				default: 
-					iHatch = 0;
-					jHatch = 0;
-					jReset = 0;
-					ijAdd = 1;
-					ijAdd2 = 1;
+					splatX = 0;
+					splatXStart = 0;
+					splatY = 0;
+					splatXStep = 1;
+					splatYStep = 1;
 					break;
 				}
 
@@ -149,19 +149,19 @@ public class DecalManager : MonoBehaviour {
 						// one of four shapes.
 						switch (channel) {
 						case 0:
-							pixAlpha = splatCols [iHatch, jReset].r;
+							pixAlpha = splatCols [splatX, splatY].r;
 							break;
 						case 1:
-							pixAlpha = splatCols [iHatch, jReset].g;
+							pixAlpha = splatCols [splatX, splatY].g;
 							break;
 						case 2:
-							pixAlpha = splatCols [iHatch, jReset].b;
+							pixAlpha = splatCols [splatX, splatY].b;
 							break;
 						case 3:
-							pixAlpha = splatCols [iHatch, jReset].a;
+							pixAlpha = splatCols [splatX, splatY].a;
 							break;
 						default:
-							pixAlpha = splatCols [iHatch, jReset].r;
+							pixAlpha = splatCols [splatX, splatY].r;
 							break;
 						}
 
@@ -174,11 +174,11 @@ public class DecalManager : MonoBehaviour {
 							baseTex [thisFloor].SetPixel (x, y, blendPix);
 						}
 
-						iHatch += ijAdd;
+						splatX += splatXStep;
 
 					}
-					iHatch = jHatch;
-					jReset += ijAdd2;
+					splatX = splatXStart;
+					splatY += splatYStep;
 				}
 				// Apply uploads every SetPixel change to the GPU in one call after the whole splat
 				// is written.
