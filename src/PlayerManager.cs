@@ -1376,13 +1376,13 @@ public class PlayerManager : MonoBehaviour
                     {
 						bool fxComplete = false;
 
-                        EnemyManager.deathTypes hitType = EnemyManager.deathTypes.shot;
+                        EnemyManager.deathTypes deathType = EnemyManager.deathTypes.shot;
 
 						if(firstTarget && skillShot)
 						{
 							if(weapon == weaponTypes.scigun)
 							{
-								hitType = EnemyManager.deathTypes.scienceExplosion;
+								deathType = EnemyManager.deathTypes.scienceExplosion;
 								
 								Vector3 sciFXpos = shots[s].hits[c].hitObj.transform.position;
 								Instantiate(scienceXplodFX, sciFXpos, Quaternion.identity);
@@ -1467,22 +1467,22 @@ public class PlayerManager : MonoBehaviour
 								Vector3 lineStart = shots[s].hits[c].hitPoint;
 									lineStart.y = lineFXHeight;
 
-								int hitPassthrough = -1;
+								int firstSolidHit = -1;
 
 								// Finds the first hit from c onward that does not pass through.
 								// The line is drawn only if that hit lies beyond c, so an
 								// immediate stop draws nothing.
 								for(int h = c; h < shots[s].hits.Count; h++)
 								{
-									if(hitPassthrough == -1 && shots[s].hits[h].passthrough == false)
+									if(firstSolidHit == -1 && shots[s].hits[h].passthrough == false)
 									{
-										hitPassthrough = h;
+										firstSolidHit = h;
 									}
 								}
 
-								if(hitPassthrough != -1 && hitPassthrough > c)
+								if(firstSolidHit != -1 && firstSolidHit > c)
 								{
-									Vector3 lineEnd = shots[s].hits[hitPassthrough].hitPoint;
+									Vector3 lineEnd = shots[s].hits[firstSolidHit].hitPoint;
 										lineEnd.y = lineFXHeight;
 
 									lineFXMat.SetColor("_Color", lineFXCol);
@@ -1499,7 +1499,7 @@ public class PlayerManager : MonoBehaviour
 
 						if(shots[s].hits[c].hitType == hitTypes.enemy)
 						{
-							EnemyManager.Inst.hitEnemy(shots[s].hits[c], firstTarget, hitType);
+							EnemyManager.Inst.hitEnemy(shots[s].hits[c], firstTarget, deathType);
 						}     
 
 						else if(shots[s].hits[c].hitType == hitTypes.bonus)
@@ -1507,7 +1507,7 @@ public class PlayerManager : MonoBehaviour
 							BonusManager.Inst.hitBonus(shots[s].hits[c].hitID);
 						}
 
-						aoeTypes playerUnDefDeath = aoeTypes.none;
+						aoeTypes playerAOEDeath = aoeTypes.none;
 
 						for(int sH = 0; sH < shots[s].hits[c].sHits.Count; sH++)
 						{
@@ -1517,7 +1517,7 @@ public class PlayerManager : MonoBehaviour
 							{
 								if(playerAOEKill && shots[s].hits[c].sHits[sH].hitType == hitTypes.player)
 								{
-									playerUnDefDeath = shots[s].hits[c].sHits[sH].aoeType;
+									playerAOEDeath = shots[s].hits[c].sHits[sH].aoeType;
 								}
 
 								else if(shots[s].hits[c].sHits[sH].hitType == hitTypes.bonus)
@@ -1529,42 +1529,42 @@ public class PlayerManager : MonoBehaviour
 								{
 									if(shots[s].hits[c].sHits[sH].aoeType == aoeTypes.scigunExplosion)
 									{
-										hitType = EnemyManager.deathTypes.scienceExplosion;
+										deathType = EnemyManager.deathTypes.scienceExplosion;
 									}
 
 									else if(shots[s].hits[c].sHits[sH].aoeType == aoeTypes.barrelExplosion)
 									{
-										hitType = EnemyManager.deathTypes.barrelExplosion;
+										deathType = EnemyManager.deathTypes.barrelExplosion;
 									}
 
 									else if(shots[s].hits[c].sHits[sH].aoeType == aoeTypes.shotgunSpread)
 									{
-										hitType = EnemyManager.deathTypes.shot;
+										deathType = EnemyManager.deathTypes.shot;
 									}
 
-									hitData splits = new hitData();
-										splits.dist = 0;
-										splits.passthrough = false;
-										splits.reflectedVector = Vector3.zero;
-										splits.hitPoint = Vector3.zero;
-										splits.hitNormal = shots[s].hits[c].sHits[sH].hitNormal;
-										splits.hitCollider = null;
-										splits.hitObj = null;
-										splits.shieldHit = false;
-										splits.helmetHit = false;
-										splits.kill = true;
-										splits.hitType = hitTypes.enemy;
-										splits.hitID = shots[s].hits[c].sHits[sH].hitID;
-										splits.sHits = new List<sHitData>();
+									hitData secondaryHit = new hitData();
+										secondaryHit.dist = 0;
+										secondaryHit.passthrough = false;
+										secondaryHit.reflectedVector = Vector3.zero;
+										secondaryHit.hitPoint = Vector3.zero;
+										secondaryHit.hitNormal = shots[s].hits[c].sHits[sH].hitNormal;
+										secondaryHit.hitCollider = null;
+										secondaryHit.hitObj = null;
+										secondaryHit.shieldHit = false;
+										secondaryHit.helmetHit = false;
+										secondaryHit.kill = true;
+										secondaryHit.hitType = hitTypes.enemy;
+										secondaryHit.hitID = shots[s].hits[c].sHits[sH].hitID;
+										secondaryHit.sHits = new List<sHitData>();
 									
-									EnemyManager.Inst.hitEnemy(splits, false, hitType);
+									EnemyManager.Inst.hitEnemy(secondaryHit, false, deathType);
 								}
 							}
 						}
 
-						if(playerUnDefDeath != aoeTypes.none)
+						if(playerAOEDeath != aoeTypes.none)
 						{
-							playerInstaDeath(playerUnDefDeath);
+							playerInstaDeath(playerAOEDeath);
 						}
 
 						if(!fxComplete)
@@ -2001,16 +2001,16 @@ public class PlayerManager : MonoBehaviour
 
 		else
 		{
-			int rLocal = GameFlowManager.Inst.playerRandom.Next(0,100);
+			int centringRoll = GameFlowManager.Inst.playerRandom.Next(0,100);
 			
 			// moveCentring is a percent chance of leaning back toward the centre. Being within
 			// edgeMargin of an edge always forces it.
-			if((playerXform.position.x > 0 && rLocal < moveCentring) || playerXform.position.x >= playerMaxX - edgeMargin)
+			if((playerXform.position.x > 0 && centringRoll < moveCentring) || playerXform.position.x >= playerMaxX - edgeMargin)
 			{
 				maxX = Mathf.Max(minX, maxX - minPush);
 			}
 			
-			else if((playerXform.position.x < 0  && rLocal < moveCentring) || playerXform.position.x <= -playerMaxX + edgeMargin)
+			else if((playerXform.position.x < 0  && centringRoll < moveCentring) || playerXform.position.x <= -playerMaxX + edgeMargin)
 			{
 				minX = Mathf.Min(maxX, minX + minPush);
 			}
@@ -2020,8 +2020,8 @@ public class PlayerManager : MonoBehaviour
 			
 			// Random X is drawn in hundredths from playerRandom, which keeps it reproducible in
 			// replays. The upper bound is exclusive.
-			int convert = GameFlowManager.Inst.playerRandom.Next(Mathf.RoundToInt(minLocal * 100), Mathf.RoundToInt(maxLocal * 100));
-			playerResultX = (float)convert / 100;
+			int resultHundredths = GameFlowManager.Inst.playerRandom.Next(Mathf.RoundToInt(minLocal * 100), Mathf.RoundToInt(maxLocal * 100));
+			playerResultX = (float)resultHundredths / 100;
 		}
 
 		//Snapping
@@ -2244,7 +2244,7 @@ public class PlayerManager : MonoBehaviour
 	{
 		if(thisKiller != -1 && EnemyManager.Inst.activeEnemies[thisKiller].xform.position.x != killerGoalX)
 		{
-			Vector3 enemyXform = EnemyManager.Inst.activeEnemies[thisKiller].xform.position;
+			Vector3 killerPos = EnemyManager.Inst.activeEnemies[thisKiller].xform.position;
 			
 			// Runs once: it reparents the killer's emerge spot and attaches the skid mark to the
 			// killer while it slides to the player's X.
@@ -2255,13 +2255,13 @@ public class PlayerManager : MonoBehaviour
 
 				skidMarkXform.parent = EnemyManager.Inst.activeEnemies[thisKiller].xform;
 
-				if(killerGoalX < enemyXform.x)
+				if(killerGoalX < killerPos.x)
 				{
 					skidMarkXform.localEulerAngles = 				new Vector3(0f, 90f, 0f);
             		skidMarkXform.localPosition = 					new Vector3(3.45f, 0.4f, 0f);
 				}
 
-				else if(killerGoalX > enemyXform.x)
+				else if(killerGoalX > killerPos.x)
 				{
 					skidMarkXform.localEulerAngles = 				new Vector3(0f, 270f, 0f);
             		skidMarkXform.localPosition = 					new Vector3(-3.45f, 0.4f, 0f);
@@ -2270,13 +2270,13 @@ public class PlayerManager : MonoBehaviour
             	skidMarkXform.localScale = 							new Vector3(0.5f, 1f, 0.01f);
             	skidAlpha = skidStartDepth;
             	skidMarkMat.SetColor("_Color", new Color(skidAlpha, skidAlpha, skidAlpha, 1f));
-				playerStartX = enemyXform.x;
+				playerStartX = killerPos.x;
 				skidSet = true;
 			}
 
-			float posX = Mathf.MoveTowards(enemyXform.x, killerGoalX, playerXSpeed * Time.deltaTime);
+			float posX = Mathf.MoveTowards(killerPos.x, killerGoalX, playerXSpeed * Time.deltaTime);
 			EnemyManager.Inst.activeEnemies[thisKiller].xform.position = 
-				new Vector3(posX, enemyXform.y, enemyXform.z);
+				new Vector3(posX, killerPos.y, killerPos.z);
 
 			float skidScale = Mathf.Abs(posX - playerStartX) * skidFactor;
 			skidMarkXform.localScale = new Vector3(0.5f,1f,skidScale);
@@ -2542,11 +2542,11 @@ public class PlayerManager : MonoBehaviour
                 
 			if(!gotShotFactors)
 			{
-				int chanceRand1 = GameFlowManager.Inst.playerRandom.Next(0,100);
+				int skillRoll = GameFlowManager.Inst.playerRandom.Next(0,100);
 
 				// Skill shots need a score above 1. The roll uses playerRandom so replays
 				// reproduce it.
-				if(GameFlowManager.Inst.currentScore > 1 && chanceRand1 < skillShotChance)
+				if(GameFlowManager.Inst.currentScore > 1 && skillRoll < skillShotChance)
 				{
 					skillShot = true;
 					AudioManager.Inst.playPriorityGameSound(16, playerXform.position.z);
@@ -3000,8 +3000,8 @@ public class PlayerManager : MonoBehaviour
 				{
 					if(deathMark.localScale.x < deathMarkMax)
 					{
-						float tempG = deathMark.localScale.x + (deathMarkGrowSpeed * Time.deltaTime);
-						deathMark.localScale = new Vector3(tempG, tempG, tempG);
+						float markScale = deathMark.localScale.x + (deathMarkGrowSpeed * Time.deltaTime);
+						deathMark.localScale = new Vector3(markScale, markScale, markScale);
 					}
 
 					if(!playerAnim.GetBool(ac_playerDeath) && replaying)
@@ -3073,11 +3073,11 @@ public class PlayerManager : MonoBehaviour
 
 				if(passthroughLineON)
 				{
-					Color tempC = lineFXMat.GetColor("_Color");
+					Color lineCol = lineFXMat.GetColor("_Color");
 
-					float tR = Mathf.MoveTowards(tempC.r, 0, lineFXFadeSpeed * Time.deltaTime);
-					float tG = Mathf.MoveTowards(tempC.g, 0, lineFXFadeSpeed * Time.deltaTime);
-					float tB = Mathf.MoveTowards(tempC.b, 0, lineFXFadeSpeed * Time.deltaTime);
+					float tR = Mathf.MoveTowards(lineCol.r, 0, lineFXFadeSpeed * Time.deltaTime);
+					float tG = Mathf.MoveTowards(lineCol.g, 0, lineFXFadeSpeed * Time.deltaTime);
+					float tB = Mathf.MoveTowards(lineCol.b, 0, lineFXFadeSpeed * Time.deltaTime);
 
 					lineFXMat.SetColor("_Color", new Color(tR, tG, tB, 1f));
 
@@ -3165,8 +3165,8 @@ public class PlayerManager : MonoBehaviour
 					{
 						if(GameFlowManager.Inst.gameState == GameFlowManager.gameStates.menuReplay)
 						{
-							float speedTemp = Mathf.Clamp(Quaternion.Angle(torsoActual, torsoGoal) * torsoReRotFactor, torsoReMinSpeed, torsoReMaxSpeed);
-							torsoActual = Quaternion.RotateTowards(torsoActual, torsoGoal, speedTemp * Time.deltaTime);
+							float torsoReSpeed = Mathf.Clamp(Quaternion.Angle(torsoActual, torsoGoal) * torsoReRotFactor, torsoReMinSpeed, torsoReMaxSpeed);
+							torsoActual = Quaternion.RotateTowards(torsoActual, torsoGoal, torsoReSpeed * Time.deltaTime);
 						}
 
 						else
