@@ -650,18 +650,18 @@ public class GameFlowManager : MonoBehaviour
 			
 			// With cycleReplay set, every second pass loads the last replay; without it, the last
 			// replay is loaded only before the first replay has played.
-			bool lastSeed = false;
+			bool loadBest = false;
 
 			if(!cycleReplay && !firstReplay) 
 			{ 
-				lastSeed = true; 
+				loadBest = true; 
 			}
 			else if(cycleReplay && replayPlayTimes % 2 == 0)
 			{
-				lastSeed = true;
+				loadBest = true;
 			}
 
-			replaySeed = PlayerManager.Inst.loadReplay(lastSeed);
+			replaySeed = PlayerManager.Inst.loadReplay(loadBest);
 			
 			
 			if(replaySeed != "noReplay" )

@@ -97,7 +97,7 @@ public class UIManager : MonoBehaviour
     public int selectThreshold;
     float charRestGoal;
     float xDiff;
-    int curXDiff;
+    int slotsScrolled;
 
     int numSlots;
 
@@ -1016,12 +1016,12 @@ public class UIManager : MonoBehaviour
     /// </summary>
     public void addCollectible()
     {
-        int collectibles = GameFlowManager.Inst.collectibleCurrency;
+        int collectedCount = GameFlowManager.Inst.collectibleCurrency;
 
-        if (collectibles < 3)
+        if (collectedCount < 3)
         {
-            gameCollectibles[collectibles].obj.SetActive(true);
-            gameCollectibles[collectibles].anim.Play();
+            gameCollectibles[collectedCount].obj.SetActive(true);
+            gameCollectibles[collectedCount].anim.Play();
             GameFlowManager.Inst.collectibleCurrency += 1;
         }
     }
@@ -1223,7 +1223,7 @@ public class UIManager : MonoBehaviour
             {
                 startPos = Input.GetTouch(0).position;
 
-                curXDiff = 0;
+                slotsScrolled = 0;
                 charScrollStart = slotsXform.anchoredPosition.x;
 
                 selectChar = true;
@@ -1251,23 +1251,23 @@ public class UIManager : MonoBehaviour
 
                 // Each whole 200-unit step already scrolled is added back so the strip keeps
                 // following the finger after the slots are reshuffled. Example: xDiff -230 with
-                // curXDiff 0 gives -230, so leftChar and curXDiff go up by 1; next frame the same
-                // xDiff gives -30.
-                float curPos = xDiff + (curXDiff * 200) + charScrollStart;
-                if (curPos <= -200) //NOTE: these values might need change with different screens
+                // slotsScrolled 0 gives -230, so leftChar and slotsScrolled go up by 1; next frame
+                // the same xDiff gives -30.
+                float stripX = xDiff + (slotsScrolled * 200) + charScrollStart;
+                if (stripX <= -200) //NOTE: these values might need change with different screens
                 {
                     leftChar += 1;
-                    curXDiff += 1;
+                    slotsScrolled += 1;
                     swapChars = true;
                 }
-                else if (curPos >= 200)
+                else if (stripX >= 200)
                 {
                     leftChar -= 1;
-                    curXDiff -= 1;
+                    slotsScrolled -= 1;
                     swapChars = true;
                 }
 
-                slotsXform.anchoredPosition = new Vector2(curPos, 0);
+                slotsXform.anchoredPosition = new Vector2(stripX, 0);
             }
         }
         else if (inputRelease == true)
