@@ -285,8 +285,8 @@ public class EnemyManager : MonoBehaviour {
 	// should migrate to the right or left
 	private void findSpawn(bool starting, int layoutScheme) {
 		// These stay -1 when the newest row holds no key or breaker spot.
-		int velocity = -1;
-		int bVel = -1;
+		int keyColumn = -1;
+		int breakColumn = -1;
 		for (int i = 0; i < 8; i++) {
 			// Shifts each column's key and breaker paths one row toward the player, so row k takes
 			// the value of row k + 1. When k + 1 is the newest row, the column found there becomes
@@ -295,7 +295,7 @@ public class EnemyManager : MonoBehaviour {
 				if (keySpot[i, k + 1]) {
 					keySpot[i, k] = true;
 					if ((k + 2) == spawnZ) {
-						velocity = i;
+						keyColumn = i;
 					}
 				} else {
 					keySpot[i, k] = false;
@@ -303,7 +303,7 @@ public class EnemyManager : MonoBehaviour {
 				if (breakSpot[i, k + 1]) {
 					breakSpot[i, k] = true;
 					if ((k + 2) == spawnZ) {
-						bVel = i;
+						breakColumn = i;
 					}
 				} else {
 					breakSpot[i, k] = false;
@@ -329,45 +329,45 @@ public class EnemyManager : MonoBehaviour {
 		}
 		// Converts the player's world x back to a column 0–7. It is the inverse of the spawn x
 		// formula, so with tileSize 10, x = -35 gives floor(-3.5 + 4) = 0.
-		int playerOutX = Mathf.FloorToInt((PlayerManager.Inst.playerXform.position.x / tileSize) + 4);
+		int playerColumn = Mathf.FloorToInt((PlayerManager.Inst.playerXform.position.x / tileSize) + 4);
 		bool[] trueSpawn = new bool[8];
 		spawnOnX.Clear();
 		// Next's upper bound is exclusive, so the drift is -2 to 2 columns, as likely either way.
-		int randomVel = GameFlowManager.Inst.enemyRandom.Next(0, 5) - 2;
-		int randomBVel = GameFlowManager.Inst.enemyRandom.Next(0, 5) - 2;
-		int v = velocity + randomVel;
+		int keyDrift = GameFlowManager.Inst.enemyRandom.Next(0, 5) - 2;
+		int breakDrift = GameFlowManager.Inst.enemyRandom.Next(0, 5) - 2;
+		int nextKeyColumn = keyColumn + keyDrift;
 		// If the drift would push the path off the eight columns, it is undone and the path keeps
 		// its previous column.
-		if (v < 0 || v > 7) {
-			v -= randomVel;
+		if (nextKeyColumn < 0 || nextKeyColumn > 7) {
+			nextKeyColumn -= keyDrift;
 		}
-		int b = bVel + randomBVel;
-		if (b < 0 || b > 7) {
-			b -= randomBVel;
+		int nextBreakColumn = breakColumn + breakDrift;
+		if (nextBreakColumn < 0 || nextBreakColumn > 7) {
+			nextBreakColumn -= breakDrift;
 		}
 		for (int i = 0; i < 8; i++) {
-			int goal = GameFlowManager.Inst.enemyRandom.Next(0, 100);
+			int spawnRoll = GameFlowManager.Inst.enemyRandom.Next(0, 100);
 			int chance = 50;
 			trueSpawn[i] = false;
 			// The bonus falls off with distance from the key column: 120 at distance 0, 80 at 1,
 			// 40 at 2 and nothing beyond. The breaker bonus below is subtracted the same way,
 			// which keeps gaps open near the breaker path.
-			int velocityBonus = Mathf.Max(0, 3 - Mathf.Abs(i - v)) * 40;
-			int breakerBonus = Mathf.Max(0, 3 - Mathf.Abs(i - b)) * 40;
-			chance += velocityBonus;
+			int keyBonus = Mathf.Max(0, 3 - Mathf.Abs(i - nextKeyColumn)) * 40;
+			int breakerBonus = Mathf.Max(0, 3 - Mathf.Abs(i - nextBreakColumn)) * 40;
+			chance += keyBonus;
 			chance -= breakerBonus;
 			chance += Mathf.RoundToInt(progressionFactor);
-			// Both bounds together hold only when i == playerOutX, so the column straight ahead of
-			// the player gets +30.
-			if (i < (playerOutX + 1) && i > (playerOutX - 1)) {	// calculate possibility for player confinement
+			// Both bounds together hold only when i == playerColumn, so the column straight ahead
+			// of the player gets +30.
+			if (i < (playerColumn + 1) && i > (playerColumn - 1)) {	// calculate possibility for player confinement
 				chance += 30;
 			}
-			if (i == v) {
+			if (i == nextKeyColumn) {
 				keySpot[i, spawnZ - 1] = true;
 			} else {
 				keySpot[i, spawnZ - 1] = false;
 			}
-			if (i == b) {
+			if (i == nextBreakColumn) {
 				breakSpot[i, spawnZ - 1] = true;
 			} else {
 				breakSpot[i, spawnZ - 1] = false;
@@ -376,18 +376,18 @@ public class EnemyManager : MonoBehaviour {
 			// Each live enemy already in this column on rows 1 to spawnZ - 1 lowers the chance.
 			// For example, columnValue 7 with columnFactor 2 takes 14 per enemy.
 			for (int k = 1; k < spawnZ; k++) {
-				for (int z = 0; z < activeEnemies.Count; z++) {
-					if (!activeEnemies[z].dead) {
-						if (activeEnemies[z].boardX == i && activeEnemies[z].boardZ == k) {
+				for (int e = 0; e < activeEnemies.Count; e++) {
+					if (!activeEnemies[e].dead) {
+						if (activeEnemies[e].boardX == i && activeEnemies[e].boardZ == k) {
 							colPen += Mathf.RoundToInt(columnValue * columnFactor);
 						}
 					}
 				}
 			}
 			chance -= colPen;
-			// goal is 0–99 and chance is not clamped, so any chance of 100 or more always spawns
-			// and any chance of 0 or less never does.
-			if (goal < chance) {
+			// spawnRoll is 0–99 and chance is not clamped, so any chance of 100 or more always
+			// spawns and any chance of 0 or less never does.
+			if (spawnRoll < chance) {
 				spawnOnX.Add(i);
 				trueSpawn[i] = true;
 			}
@@ -400,20 +400,20 @@ public class EnemyManager : MonoBehaviour {
 				spawnOnX.RemoveAt(randomChoice);
 			}
 		}
-		int removal = -1;
+		int bonusIndex = -1;
 		// One chosen column gets a bonus instead of an enemy, so the skipped index must match the
 		// one passed to spawnBonus.
 		if (GameFlowManager.Inst.bonusesON && spawnOnX.Count > 0 && GameFlowManager.Inst.currentScore >= BonusManager.Inst.bonusZ) {
-			removal = GameFlowManager.Inst.enemyRandom.Next(0, spawnOnX.Count);
-			BonusManager.Inst.spawnBonus(spawnOnX[removal], GameFlowManager.Inst.layoutScheme);
+			bonusIndex = GameFlowManager.Inst.enemyRandom.Next(0, spawnOnX.Count);
+			BonusManager.Inst.spawnBonus(spawnOnX[bonusIndex], GameFlowManager.Inst.layoutScheme);
 		}
 		for (int i = 0; i < spawnOnX.Count; i++) {
-			if (i != removal) {
+			if (i != bonusIndex) {
 				spawnEnemy(spawnOnX[i], starting, GameFlowManager.Inst.layoutScheme);
 			}
 		}
-		int modify = GameFlowManager.Inst.enemyRandom.Next(0, 100);
-		if (modify > noProgressPercent && progressionFactor < progressionCap) {
+		int progressRoll = GameFlowManager.Inst.enemyRandom.Next(0, 100);
+		if (progressRoll > noProgressPercent && progressionFactor < progressionCap) {
 			progressionFactor += progressionIncrease;
 		}
 		// rowCount only counts while below the cap. After rowSpawnsUpPer + 1 counted rows, the
@@ -503,8 +503,8 @@ public class EnemyManager : MonoBehaviour {
 
 		newEnemyData.invSides = false;
 		newEnemyData.emergeOnZ = spawnZ;
-		int chance = GameFlowManager.Inst.enemyRandom.Next(0, 100);
-		if (GameFlowManager.Inst.currentScore > startEmergeSpawn && chance < chanceForEmerge) {
+		int emergeRoll = GameFlowManager.Inst.enemyRandom.Next(0, 100);
+		if (GameFlowManager.Inst.currentScore > startEmergeSpawn && emergeRoll < chanceForEmerge) {
 			// Next excludes emergeLastZ, so emergence happens on rows emergeFirstZ to emergeLastZ
 			// - 1.
 			newEnemyData.emergeOnZ = GameFlowManager.Inst.enemyRandom.Next(emergeFirstZ, emergeLastZ);
@@ -524,9 +524,9 @@ public class EnemyManager : MonoBehaviour {
 			newEnemyData.emergeSpot.enabled = false;
 		}
 		
-		int helChance = GameFlowManager.Inst.enemyRandom.Next(0, 100);
+		int helmetRoll = GameFlowManager.Inst.enemyRandom.Next(0, 100);
 		
-		if (GameFlowManager.Inst.currentScore > startHelmetSpawn && helChance < chanceForHelmet) {
+		if (GameFlowManager.Inst.currentScore > startHelmetSpawn && helmetRoll < chanceForHelmet) {
 			newEnemyData.helmet.enabled = true;
 			newEnemyData.helmetON = true;
 		} else {
@@ -534,9 +534,9 @@ public class EnemyManager : MonoBehaviour {
 			newEnemyData.helmetON = false;
 		}
 		
-		int shieldChance = GameFlowManager.Inst.enemyRandom.Next(0, 100);
+		int shieldRoll = GameFlowManager.Inst.enemyRandom.Next(0, 100);
 		
-		if (GameFlowManager.Inst.currentScore > startShieldSpawn && shieldChance < chanceForShield) {
+		if (GameFlowManager.Inst.currentScore > startShieldSpawn && shieldRoll < chanceForShield) {
 			newEnemyData.invFront = true;
 			newEnemyData.blankArm.enabled = false;
 			newEnemyData.shieldArm.enabled = true;

@@ -147,7 +147,7 @@ public class EnvManager : MonoBehaviour
     /// </summary>
     void pickRightEnv(int thisTile)
     {
-        int k = GameFlowManager.Inst.envRandom.Next(0, 100);
+        int swapRoll = GameFlowManager.Inst.envRandom.Next(0, 100);
         if (tiles[thisTile].rEnvNum != -1)
         {
             rightSideEnvs[tiles[thisTile].rEnvType].mid[tiles[thisTile].rEnvNum].parent = rightSideEnvs[tiles[thisTile].rEnvType].grp; rightSideEnvs[tiles[thisTile].rEnvType].mid[tiles[thisTile].rEnvNum].position = envDiscard;
@@ -156,24 +156,24 @@ public class EnvManager : MonoBehaviour
         else if (tiles[thisTile].rEnvSwapType != -1) { rightSideEnvs[tiles[thisTile].rEnvType].end.parent = rightSideEnvs[tiles[thisTile].rEnvType].grp; rightSideEnvs[tiles[thisTile].rEnvType].end.position = envDiscard; rightSideEnvs[tiles[thisTile].rEnvSwapType].start.parent = rightSideEnvs[tiles[thisTile].rEnvSwapType].grp; rightSideEnvs[tiles[thisTile].rEnvSwapType].start.position = envDiscard; }
 
         //decide if swapping out for new env and pick that category
-        if (k > envSwap && swapsMade < 2)
+        if (swapRoll > envSwap && swapsMade < 2)
         {
             swapsMade++;
-            int currentRightEnvType = rightEnvType;
+            int oldRightEnvType = rightEnvType;
             int r = GameFlowManager.Inst.envRandom.Next(0, rEnvTypes.Count);
             rightEnvType = rEnvTypes[r];
             // The type being left goes back into the pool at the end, so it can be drawn again
             // later. The new one is out of the pool while in use.
-            rEnvTypes.RemoveAt(r); rEnvTypes.Add(currentRightEnvType);
+            rEnvTypes.RemoveAt(r); rEnvTypes.Add(oldRightEnvType);
             envSwap = rESwapChanceStart;
 
             // A swap tile carries the end piece of the old type and the start piece of the new
             // type, both at the tile origin. rEnvNum -1 marks this so the release step above
             // discards end and start instead of a mid.
-            rightSideEnvs[currentRightEnvType].end.parent = tiles[thisTile].xform; rightSideEnvs[currentRightEnvType].end.localPosition = Vector3.zero;
+            rightSideEnvs[oldRightEnvType].end.parent = tiles[thisTile].xform; rightSideEnvs[oldRightEnvType].end.localPosition = Vector3.zero;
             rightSideEnvs[rightEnvType].start.parent = tiles[thisTile].xform; rightSideEnvs[rightEnvType].start.localPosition = Vector3.zero;
 
-            tiles[thisTile].rEnvNum = -1; tiles[thisTile].rEnvType = currentRightEnvType; tiles[thisTile].rEnvSwapType = rightEnvType;
+            tiles[thisTile].rEnvNum = -1; tiles[thisTile].rEnvType = oldRightEnvType; tiles[thisTile].rEnvSwapType = rightEnvType;
         }
         else //continue using current env
         {
