@@ -119,8 +119,8 @@ public class AudioManager : MonoBehaviour
 				// Sounds ahead of the player along z come out quieter: each distanceFactor units
 				// of z ahead takes 1 off the rolled volume, and sounds behind get louder. With
 				// distanceFactor 10, a sound 5 units ahead at a roll of 0.8 plays at 0.3.
-				float panVol = (zPos - PlayerManager.Inst.playerXform.position.z) / distanceFactor;
-				audioMix [lowSpot].source.volume = vol - panVol;
+				float distanceDrop = (zPos - PlayerManager.Inst.playerXform.position.z) / distanceFactor;
+				audioMix [lowSpot].source.volume = vol - distanceDrop;
 				audioMix [lowSpot].active = true;
 				audioMix [lowSpot].ambient = false;
 				audioMix [lowSpot].dominant = prioritySounds [clipNum].dominant;

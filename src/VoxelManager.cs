@@ -330,26 +330,26 @@ public class VoxelManager : MonoBehaviour {
         float yPos = (y * blockSize) - chunks[thisChunk].chunkMid.y;
         float zPos = (z * blockSize) - chunks[thisChunk].chunkMid.z;
 
-        Vector3 blockPos = new Vector3(xPos, yPos, zPos);
+        Vector3 facePos = new Vector3(xPos, yPos, zPos);
 
-        intV3 pos = new intV3();
-        pos.x = x;
-        pos.y = y;
-        pos.z = z;
+        intV3 blockPos = new intV3();
+        blockPos.x = x;
+        blockPos.y = y;
+        blockPos.z = z;
 
         // A face is emitted only when the neighbour cell is empty or lies outside the chunk. Faces
         // on chunk borders are therefore always built, even when another chunk sits against them.
-        if (y + 1 >= chunks[thisChunk].chunkDim.y || !chunks[thisChunk].blocks[x, y + 1, z]) { faceDataUp(thisChunk, blockPos, pos); }
+        if (y + 1 >= chunks[thisChunk].chunkDim.y || !chunks[thisChunk].blocks[x, y + 1, z]) { faceDataUp(thisChunk, facePos, blockPos); }
 
-        if (y - 1 < 0 || !chunks[thisChunk].blocks[x, y - 1, z]) { faceDataDown(thisChunk, blockPos, pos); }
+        if (y - 1 < 0 || !chunks[thisChunk].blocks[x, y - 1, z]) { faceDataDown(thisChunk, facePos, blockPos); }
 
-        if (z + 1 >= chunks[thisChunk].chunkDim.z || !chunks[thisChunk].blocks[x, y, z + 1]) { faceDataNorth(thisChunk, blockPos, pos); }
+        if (z + 1 >= chunks[thisChunk].chunkDim.z || !chunks[thisChunk].blocks[x, y, z + 1]) { faceDataNorth(thisChunk, facePos, blockPos); }
 
-        if (z - 1 < 0 || !chunks[thisChunk].blocks[x, y, z - 1]) { faceDataSouth(thisChunk, blockPos, pos); }
+        if (z - 1 < 0 || !chunks[thisChunk].blocks[x, y, z - 1]) { faceDataSouth(thisChunk, facePos, blockPos); }
 
-        if (x + 1 >= chunks[thisChunk].chunkDim.x || !chunks[thisChunk].blocks[x + 1, y, z]) { faceDataEast(thisChunk, blockPos, pos); }
+        if (x + 1 >= chunks[thisChunk].chunkDim.x || !chunks[thisChunk].blocks[x + 1, y, z]) { faceDataEast(thisChunk, facePos, blockPos); }
 
-        if (x - 1 < 0 || !chunks[thisChunk].blocks[x - 1, y, z]) { faceDataWest(thisChunk, blockPos, pos); }
+        if (x - 1 < 0 || !chunks[thisChunk].blocks[x - 1, y, z]) { faceDataWest(thisChunk, facePos, blockPos); }
     }
 
     private void faceDataUp(int thisChunk, Vector3 facePos, intV3 blockPos) {
