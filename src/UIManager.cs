@@ -775,7 +775,7 @@ public class UIManager : MonoBehaviour
         {
             if (thisNumber.centred == true)
             {
-                // A centred number is shifted right for every unused digit place. Example: 2
+                // A centred number is shifted left for every unused digit place. Example: 2
                 // digits with numberSpacing 40 shifts it by -(4-2)*10 = -20 for small sprites, or
                 // -(4-2)*20 = -40 for large ones.
                 thisNumber.onesXform.anchoredPosition = new Vector2(-(4 - digits) * (numberSpacing / 4), 0);

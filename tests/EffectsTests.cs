@@ -6,7 +6,7 @@ using static PlayExtensions;
 
 public class EffectsTests
 {
-    // The store button's handler: the one button handler that no other job uses.
+    // The store button's handler: the one "...Pressed" handler that is not named below.
     static readonly string Store = "click " + typeof(UIButtonManager).GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)
         .Select(m => m.Name).Single(n => n.EndsWith("Pressed") && !new[] { "pauseButton", "quitButton", "playButton", "metaButton", "endButton", "collect1", "collect2", "alsoByDev", "watchAd", "continueAd", "purchaseConfirm", "purchaseCancel" }.Contains(n.Substring(0, n.Length - 7)));
 
