@@ -717,6 +717,7 @@ public class PlayerManager : MonoBehaviour
 
 		laserDist = 0;
 		laserCol = laserStartCol;
+		noRayHit = false;
 
         for(int s = 0; s < numShots; s++)
         {

@@ -48,6 +48,22 @@ public class AimTests
         Assert.Equal(GameFlowManager.playingStates.aiming, Flow.playingState);
     }
 
+    [Fact]
+    public void AfterAnAimWhosePathHitsNothingTheNextAimFires()
+    {
+        var game = new Play(null, "s2");
+        game.Run("frames 120", "click playButtonPressed", "frames 120");
+        for (int i = 0; i < 5; i++) game.Run("touch 280 1050", "frames 3", "release", "frames 300");
+        int score = Flow.currentScore;
+        game.Run("touch 280 1050", "frames 3", "release", "frames 300");
+        Assert.Equal(score, Flow.currentScore);
+        Assert.Equal(GameFlowManager.playingStates.aiming, Flow.playingState);
+        game.Run("touch 280 600", "frames 5", "release", "frames 1");
+        Assert.Equal(GameFlowManager.playingStates.shooting, Flow.playingState);
+        game.TurnOver();
+        Assert.True(Flow.currentScore > score);
+    }
+
     static PlayerManager.hitResult Hit(EnemyManager.activeEnemyData e, Vector3 normal) =>
         EnemyManager.Inst.predictHitEnemy(e.obj, normal, e.xform.position, true, false, false);
 
